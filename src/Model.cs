@@ -567,6 +567,7 @@ namespace MAPJESTER {
 				header.CopyTo(tempROM, 0);
 				rom.CopyTo(tempROM, 512);
 				rom = tempROM;
+				romLength = rom.Length;
 				return true;
 			} catch {
 				return false;
@@ -688,6 +689,20 @@ namespace MAPJESTER {
 		}
 
 		public static void ClearModel() {
+			rom = null;
+			header = null;
+			romHash = null;
+			wmTilemap = hlTilemap = wmGraphicSet = wmAnimatedGraphics = hlAnimatedGraphics = null;
+			wmPaletteSet = hlPaletteSet = null;
+			wmSolidity = hlSolidity = null;
+			wmDestinations = destinations = null;
+			locations = null;
+			paletteSets = null;
+			prioritySets = null;
+			npcMaps = null;
+			graphicsPacks = null;
+			tilesetPacks = null;
+			tilemapPacks = null;
 		}
 		#endregion
 	}

@@ -6,14 +6,6 @@ using System.Drawing;
 
 namespace MAPJESTER
 {
-    public enum TilesetType
-    {
-        Normal,
-        Tiny,
-        Indoor,
-        Local
-    }
-
     public class Tileset {
 
         Location location;

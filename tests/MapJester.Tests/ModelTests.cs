@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Text;
+using MAPJESTER;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MapJester.Tests
+{
+	public class ModelTests
+	{
+		private static byte[] Image(string title)
+		{
+			byte[] image = new byte[0x100000];
+			Encoding.ASCII.GetBytes(title.PadRight(0x15)).CopyTo(image, 0xFFC0);
+			Encoding.ASCII.GetBytes("AJEJ").CopyTo(image, 0xFFB2);
+			image[0x1234] = 0x56;
+			return image;
+		}
+
+		private static string Write(byte[] data)
+		{
+			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".smc");
+			File.WriteAllBytes(path, data);
+			return path;
+		}
+
+		private static int Sum(byte[] data)
+		{
+			int sum = 0;
+			foreach (byte b in data)
+				sum += b;
+			return sum & 0xFFFF;
+		}
+
+		[Fact]
+		public void OpenSaveAndReopenKeepsTheImageAndSetsTheChecksumWords()
+		{
+			byte[] image = Image("SAVE TEST");
+			string path = Write(image);
+			using (MainWindow window = new MainWindow())
+			{
+				window.OpenMRUFile(path);
+				Assert.Equal(image, Model.ROM);
+				Assert.Equal("SAVE TEST", Model.GetRomName().Trim());
+				Assert.Equal("AJEJ", Model.GameCode());
+				Assert.False(Model.HeaderPresent());
+
+				Model.ROM[0x2000] = 0x77;
+				Assert.False(Model.VerifyMD5Checksum());
+				int sum = Sum(Model.ROM);
+				Assert.True(Model.WriteRom());
+
+				byte[] saved = File.ReadAllBytes(path);
+				Assert.Equal(sum, Bits.GetShort(saved, 0xFFDE));
+				Assert.Equal(sum ^ 0xFFFF, Bits.GetShort(saved, 0xFFDC));
+				Assert.Equal(0x77, saved[0x2000]);
+
+				window.OpenMRUFile(path);
+				Assert.Equal(saved, Model.ROM);
+				Assert.StartsWith(path + "\r\n", Model.History);
+			}
+		}
+
+		[Fact]
+		public void HeaderIsStrippedOnReadAndPutBackOnSave()
+		{
+			byte[] file = new byte[0x200 + 0x100000];
+			for (int i = 0; i < 0x200; i++)
+				file[i] = 0xAB;
+			Image("HEADERED").CopyTo(file, 0x200);
+			string path = Write(file);
+			using (MainWindow window = new MainWindow())
+			{
+				window.OpenMRUFile(path);
+				Assert.True(Model.HeaderPresent());
+				Assert.Equal(0x100000, Model.ROM.Length);
+				Assert.Equal(0x56, Model.ROM[0x1234]);
+				Assert.Equal("HEADERED", Model.GetRomName().Trim());
+
+				Assert.True(Model.WriteRom());
+				byte[] saved = File.ReadAllBytes(path);
+				Assert.Equal(file.Length, saved.Length);
+				Assert.Equal(0xAB, saved[0x1FF]);
+				Assert.Equal(0x56, saved[0x200 + 0x1234]);
+				// After the save the image is headerless again, so offsets stay image offsets.
+				Assert.Equal(0x100000, Model.ROM.Length);
+				Assert.Equal(0x56, Model.ROM[0x1234]);
+			}
+		}
+
+		[Fact]
+		public void HistoryKeepsAtMost256Lines()
+		{
+			StringBuilder lines = new StringBuilder();
+			for (int i = 0; i < 300; i++)
+				lines.Append("file" + i + "\r\n");
+			Model.History = lines.ToString();
+			string[] kept = Model.History.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+			Assert.Equal(256, kept.Length);
+			Assert.Equal("file255", kept[255]);
+		}
+	}
+}
