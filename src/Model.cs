@@ -681,8 +681,24 @@ namespace MAPJESTER {
 		public static int Compress(byte[][] arrays, byte[] dest, bool[] edit, int pointerOffset, int offsetStart, int offsetEnd, string label, int pointerSize, int maxSize, bool tileMaps) {
 			return 0;
 		}
+		/// <summary>
+		/// Compresses the first maxSize bytes of array into a block. When edit, the block is
+		/// written into dest at offsetStart if it ends by offsetEnd; if not, nothing is written
+		/// and a message names label. Returns the block's size.
+		/// </summary>
 		public static int Compress(byte[] array, byte[] dest, bool edit, int offsetStart, int offsetEnd, int maxSize, string label) {
-			return 0;
+			byte[] data = new byte[maxSize];
+			Buffer.BlockCopy(array, 0, data, 0, maxSize);
+			byte[] block = Comp.Compress(data);
+			if(edit) {
+				if(offsetStart + block.Length <= offsetEnd) {
+					block.CopyTo(dest, offsetStart);
+				} else {
+					MessageBox.Show("The " + label + " needs " + block.Length + " bytes but only " + (offsetEnd - offsetStart) +
+						" are free. It was not saved.", "MAP JESTER", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				}
+			}
+			return block.Length;
 		}
 
 		public static void LoadAll() {

@@ -191,7 +191,21 @@ namespace MAPJESTER {
                 }
             }
         }
+        /// <summary>
+        /// Resets the record to what an all-zero record reads as: a plain NPC at address 0x7E0000
+        /// with every value 0 and only slot 0 active.
+        /// </summary>
         public void Clear() {
+            memoryAddress = 0x7E0000;
+            memoryMax = memoryMin = npcPack = level = sprite = 0;
+            monster = useSprite = eventsOn = false;
+            script = 0;
+            x = new byte[3];
+            y = new byte[3];
+            f = new byte[3];
+            palette = new byte[3];
+            active = new bool[3];
+            active[0] = true;
         }
         #endregion
 

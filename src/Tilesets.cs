@@ -25,21 +25,18 @@ namespace MAPJESTER
         public byte[] Tileset_bytes 
         { 
             get { 
-                return tilesets_bytes[0]; 
+                return tilesets_index[0]; 
             } 
             set { 
-                tilesets_bytes[0] = value; 
+                tilesets_index[0] = value; 
             } 
         }
 
         public byte[][] Tilesets_bytes
         {
-            get { return tilesets_bytes; }
-            set { tilesets_bytes = value; }
+            get { return tilesets_index; }
+            set { tilesets_index = value; }
         }
-
-        private byte[][] tilesets_bytes = new byte[3][];  // Tileset bytes for L1, L2 and L3 (3 layers)
-
 
         public byte[] Graphics
         {
