@@ -91,6 +91,22 @@ namespace MapJester.Tests
 		}
 
 		[Fact]
+		public void ClearModelMakesTheNextReadSeeTheNewImage()
+		{
+			TestRom.Open();
+			Assert.Equal(TestRom.Colour(TestRom.PaletteSet0, 1, 1), Model.PaletteSets[TestRom.PaletteSet0].Palettes[1][1]);
+			Assert.Equal(TestRom.PaletteSet0, Model.Locations[0].PaletteSetIndex);
+
+			byte[] image = TestRom.Build();
+			Bits.SetShort(image, 0xD0000 + TestRom.PaletteSet0 * 256 + 32 + 2, 0x7FFF);
+			image[0xB73DC + 3] = TestRom.PaletteSet1;
+			using (MainWindow window = new MainWindow())
+				window.OpenMRUFile(Write(image));
+			Assert.Equal(System.Drawing.Color.FromArgb(248, 248, 248).ToArgb(), Model.PaletteSets[TestRom.PaletteSet0].Palettes[1][1]);
+			Assert.Equal(TestRom.PaletteSet1, Model.Locations[0].PaletteSetIndex);
+		}
+
+		[Fact]
 		public void HistoryKeepsAtMost256Lines()
 		{
 			StringBuilder lines = new StringBuilder();
