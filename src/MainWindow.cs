@@ -47,6 +47,8 @@ namespace MAPJESTER
 		/// </summary>
 		public void OpenMRUFile(string fileName)
 		{
+			if (Model.HexEditor != null)
+				Model.HexEditor.Dispose();
 			Model.ClearModel();
 			Model.FileName = fileName;
 			if (!Model.ReadRom())
