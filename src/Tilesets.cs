@@ -189,8 +189,26 @@ namespace MAPJESTER
             }
         }
 
+        /// <summary>
+        /// The reverse of the four-argument DrawTileset: each tile's four subtiles back into their
+        /// words, the graphic number in bits 0-9 and then vhopppcc.
+        /// </summary>
         public void DrawTileset(Tile[] src, byte[] dst)
         {
+            int dst_i = 0;
+            for (int i = 0; i < src.Length; i++)
+            {
+                for (int j = 0; j < 0x4; j++)
+                {
+                    Subtile subtile = src[i].Subtiles[j];
+                    int value = (subtile.Index & 0x3FF) | (subtile.Palette & 0x7) << 10;
+                    if (subtile.Priority1) value |= 0x2000;
+                    if (subtile.Mirror) value |= 0x4000;
+                    if (subtile.Invert) value |= 0x8000;
+                    Bits.SetShort(dst, dst_i, value);
+                    dst_i += 2;
+                }
+            }
         }
 
         public void RedrawTilesets()
@@ -217,12 +235,48 @@ namespace MAPJESTER
         }
 
 
+        /// <summary>
+        /// Writes the layer's words and the graphics blocks back to their compressed blocks in the
+        /// ROM, then redraws the layer's tiles from the words and the current graphics. The
+        /// tileset has no L3 words, so for layer 2 only the graphics are written.
+        /// </summary>
         public void Assemble(int width, int layer)
         {
+            int offset;
+            if (layer < tilesets_tiles.Length)
+            {
+                DrawTileset(tilesets_tiles[layer], tilesets_index[layer]);
+                if (layer == 0)
+                    offset = Bits.GetInt24(rom, tilesetPack.TilesetL1 * 0x3 + 0xD0000) - 0xC00000;
+                else
+                    offset = Bits.GetInt24(rom, tilesetPack.TilesetL2 * 0x3 + 0xD00D8) - 0xC00000;
+                Model.Compress(tilesets_index[layer], rom, true, offset, offset + Comp.BlockSize(rom, offset), tilesets_index[layer].Length, "tileset L" + (layer + 1));
+            }
+
+            // The blocks lie back to back from 0x1000 on, each as long as it decompresses to,
+            // the way the ctor copied them.
+            int gtr_ptr = 0x1000;
+            foreach (int index in graphicsPack.Graphics_indexes)
+            {
+                if (index == 0xFFFE)
+                    continue;
+                offset = Bits.GetInt24(rom, (index & 0x1FFF) * 0x3 + 0xD02D0) - 0xC00000;
+                int length = Comp.DecompressSD3_GRAPHICS(rom, index).Length;
+                Model.Compress(Bits.GetBytes(graphics, gtr_ptr, length), rom, true, offset, offset + Comp.BlockSize(rom, offset), length, "graphics block " + index.ToString("X4"));
+                gtr_ptr += length;
+            }
+
+            if (layer < tilesets_tiles.Length)
+                RedrawTilesets(layer);
         }
 
+        /// <summary>
+        /// Assemble(width, layer) for L1 and L2.
+        /// </summary>
         public void Assemble(int width)
         {
+            for (int layer = 0; layer < tilesets_tiles.Length; layer++)
+                Assemble(width, layer);
         }
 
         public int GetTileNum(int layer, int x, int y)
