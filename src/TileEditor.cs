@@ -103,7 +103,8 @@ namespace MAPJESTER
 			using (Bitmap image = Do.PixelsToImage(tile.Pixels, 16, 16))
 				e.Graphics.DrawImage(image, 0, 0, 128, 128);
 			e.Graphics.PixelOffsetMode = PixelOffsetMode.Default;
-			e.Graphics.DrawRectangle(Pens.White, subtile % 2 * 64, subtile / 2 * 64, 63, 63);
+			e.Graphics.DrawRectangle(Pens.Black, subtile % 2 * 64, subtile / 2 * 64, 63, 63);
+			e.Graphics.DrawRectangle(Pens.White, subtile % 2 * 64 + 1, subtile / 2 * 64 + 1, 61, 61);
 		}
 
 		private void picture_MouseClick(object sender, MouseEventArgs e)

@@ -47,14 +47,14 @@ namespace MAPJESTER
 			layerButtons[0].Checked = true;
 
 			picture.Size = new Size(256, 256);
-			picture.Location = new Point(0, 25);
 			picture.Paint += new PaintEventHandler(picture_Paint);
 			picture.MouseClick += new MouseEventHandler(picture_MouseClick);
 			picture.MouseDoubleClick += new MouseEventHandler(picture_MouseDoubleClick);
 
 			Controls.Add(picture);
 			Controls.Add(toolStrip);
-			ClientSize = new Size(256, 281);
+			picture.Location = new Point(0, toolStrip.Height);
+			ClientSize = new Size(256, toolStrip.Height + 256);
 
 			Reload(tileset, soliditySet, update, paletteSet, overlay);
 		}
@@ -109,7 +109,8 @@ namespace MAPJESTER
 			}
 			if (state.TileGrid)
 				overlay.DrawTileGrid(e.Graphics, Color.Gray, picture.Size, new Size(16, 16), 1);
-			e.Graphics.DrawRectangle(Pens.White, SelectedTile % 16 * 16, SelectedTile / 16 * 16, 15, 15);
+			e.Graphics.DrawRectangle(Pens.Black, SelectedTile % 16 * 16, SelectedTile / 16 * 16, 15, 15);
+			e.Graphics.DrawRectangle(Pens.White, SelectedTile % 16 * 16 + 1, SelectedTile / 16 * 16 + 1, 13, 13);
 		}
 
 		private void picture_MouseClick(object sender, MouseEventArgs e)
