@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using MAPJESTER.Undo;
 
@@ -228,43 +227,36 @@ namespace MAPJESTER
 
 		#region Drawing
 		/// <summary>
-		/// The ARGB pixels of subtile n in the chosen palette, colour 0 included.
+		/// The ARGB pixels of subtile n in the chosen palette, colour 0 included, each pixel
+		/// scale by scale.
 		/// </summary>
-		private int[] SubtilePixels(int n)
+		private int[] SubtilePixels(int n, int scale)
 		{
-			int[] pixels = new int[64];
-			for (int y = 0; y < 8; y++)
+			int size = 8 * scale;
+			int[] pixels = new int[size * size];
+			for (int i = 0; i < pixels.Length; i++)
 			{
-				for (int x = 0; x < 8; x++)
-				{
-					pixels[y * 8 + x] = paletteSet.Palettes[palette][GetPixel(n, x, y)];
-				}
+				pixels[i] = paletteSet.Palettes[palette][GetPixel(n, i % size / scale, i / size / scale)];
 			}
 			return pixels;
 		}
 
 		private void RedrawSheet()
 		{
-			int[] pixels = new int[sheetPicture.Width / sheetZoom * sheetPicture.Height / sheetZoom];
+			int size = 8 * sheetZoom;
+			int[] pixels = new int[sheetPicture.Width * sheetPicture.Height];
 			for (int n = 0; n < count; n++)
 			{
-				Do.PixelsToPixels(SubtilePixels(n), pixels, 128, new Rectangle(n % 16 * 8, n / 16 * 8, 8, 8));
+				Do.PixelsToPixels(SubtilePixels(n, sheetZoom), pixels, sheetPicture.Width, new Rectangle(n % 16 * size, n / 16 * size, size, size));
 			}
 			if (sheetImage != null)
 			{
 				sheetImage.Dispose();
 			}
-			sheetImage = Do.PixelsToImage(pixels, 128, pixels.Length / 128);
+			sheetImage = Do.PixelsToImage(pixels, sheetPicture.Width, sheetPicture.Height);
 			sheetPicture.Invalidate();
 			subtilePicture.Invalidate();
 			palettePicture.Invalidate();
-		}
-
-		private void DrawZoomed(Graphics g, Image image, Rectangle dest, Rectangle src)
-		{
-			g.InterpolationMode = InterpolationMode.NearestNeighbor;
-			g.PixelOffsetMode = PixelOffsetMode.Half;
-			g.DrawImage(image, dest, src, GraphicsUnit.Pixel);
 		}
 		#endregion Drawing
 
@@ -333,7 +325,7 @@ namespace MAPJESTER
 
 		private void sheetPicture_Paint(object sender, PaintEventArgs e)
 		{
-			DrawZoomed(e.Graphics, sheetImage, new Rectangle(0, 0, sheetPicture.Width, sheetPicture.Height), new Rectangle(0, 0, sheetImage.Width, sheetImage.Height));
+			e.Graphics.DrawImage(sheetImage, 0, 0);
 			e.Graphics.DrawRectangle(Pens.Red, subtile % 16 * 8 * sheetZoom, subtile / 16 * 8 * sheetZoom, 8 * sheetZoom - 1, 8 * sheetZoom - 1);
 		}
 
@@ -350,9 +342,9 @@ namespace MAPJESTER
 
 		private void subtilePicture_Paint(object sender, PaintEventArgs e)
 		{
-			using (Bitmap image = Do.PixelsToImage(SubtilePixels(subtile), 8, 8))
+			using (Bitmap image = Do.PixelsToImage(SubtilePixels(subtile, zoom), 8 * zoom, 8 * zoom))
 			{
-				DrawZoomed(e.Graphics, image, new Rectangle(0, 0, 8 * zoom, 8 * zoom), new Rectangle(0, 0, 8, 8));
+				e.Graphics.DrawImage(image, 0, 0);
 			}
 			for (int i = 1; i < 8; i++)
 			{
