@@ -103,24 +103,29 @@ namespace MAPJESTER
 		}
 
 		/// <summary>
-		/// Shows length bytes of graphics from offset on; the undo history of the last graphics is dropped.
+		/// Shows length bytes of graphics from offset on. The owner reloads after each change it
+		/// redraws, so for the same graphics the undo history and the chosen palette are kept.
 		/// </summary>
 		public void Reload(Delegate update, byte[] graphics, int length, int offset, PaletteSet paletteSet, int palette, byte format)
 		{
+			bool same = graphics == this.graphics;
 			this.update = update;
 			this.graphics = graphics;
 			this.length = length;
 			this.offset = offset;
 			this.paletteSet = paletteSet;
 			this.format = format;
-			undoStack.Clear();
-			redoStack.Clear();
 			if (subtile >= count)
 			{
 				subtile = 0;
 			}
 			sheetPicture.Size = new Size(16 * 8 * sheetZoom, (count + 15) / 16 * 8 * sheetZoom);
-			paletteNum.Value = palette;
+			if (!same)
+			{
+				undoStack.Clear();
+				redoStack.Clear();
+				paletteNum.Value = palette;
+			}
 			RedrawSheet();
 		}
 
