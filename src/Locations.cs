@@ -432,6 +432,7 @@ namespace MAPJESTER
                 return;
             }
 
+            Modified = true;
             fullUpdate = false;
             RefreshLocation();
         }
@@ -443,6 +444,7 @@ namespace MAPJESTER
                 return;
             }
 
+            Modified = true;
             // Index 0 and 1 assemble with 256, index 2 with 128, and every other index with 16 and
             // the tileset editor's current layer.
             if (index <= 2)
