@@ -39,8 +39,12 @@ namespace MapJester.Tests
 			Location location = Model.Locations[0];
 			PaletteSet ps = Model.PaletteSets[location.PaletteSetIndex];
 			Tileset tileset = new Tileset(location, ps);
-			graphics = tileset.Graphics;
-			return new GraphicEditor(new Action(() => updates++), tileset.Graphics, tileset.Graphics.Length, 0, ps, 0, 0x20);
+			byte[] g = graphics = tileset.Graphics;
+			// As the Locations form's GraphicUpdate, which reloads the editor after each change.
+			GraphicEditor editor = null;
+			Action update = null;
+			update = () => { updates++; editor.Reload(update, g, g.Length, 0, ps, 0, 0x20); };
+			return editor = new GraphicEditor(update, g, g.Length, 0, ps, 0, 0x20);
 		}
 
 		/// <summary>
