@@ -17,6 +17,8 @@ namespace MAPJESTER
 		private Tileset tileset;
 		private PaletteSet paletteSet;
 		private Delegate update;
+		private int layer;
+		private int index;
 		private Tile tile;
 		private int subtile;
 		private bool updating;
@@ -64,16 +66,17 @@ namespace MAPJESTER
 		}
 
 		/// <summary>
-		/// Shows tile index of the layer, its first subtile chosen.
+		/// Shows tile index of the layer; the subtile chosen stays chosen.
 		/// </summary>
 		public void Reload(Tileset tileset, PaletteSet paletteSet, Delegate update, int layer, int index)
 		{
 			this.tileset = tileset;
 			this.paletteSet = paletteSet;
 			this.update = update;
+			this.layer = layer;
+			this.index = index;
 			tile = tileset.Tilesets_tiles[layer][index];
 			Text = "TILE L" + (layer + 1) + " #" + index;
-			subtile = 0;
 			RefreshSubtile();
 		}
 
@@ -114,8 +117,9 @@ namespace MAPJESTER
 		}
 
 		/// <summary>
-		/// Redraws the chosen subtile from the controls' word (graphic number in bits 0-9, then
-		/// vhopppcc), then the tileset view, and has the owner rebuild the map.
+		/// Puts the controls' word (graphic number in bits 0-9, then vhopppcc) in the tileset's
+		/// words, so a redraw of the tileset keeps it, and redraws the chosen subtile from it, then
+		/// the tileset view, and has the owner rebuild the map.
 		/// </summary>
 		private void subtile_Changed(object sender, EventArgs e)
 		{
@@ -123,6 +127,7 @@ namespace MAPJESTER
 				return;
 			int word = (int)graphic.Value | (int)palette.Value << 10 |
 				(priority.Checked ? 0x2000 : 0) | (mirror.Checked ? 0x4000 : 0) | (invert.Checked ? 0x8000 : 0);
+			Bits.SetShort(tileset.Tilesets_bytes[layer], (index * 4 + subtile) * 2, word);
 			tile.Subtiles[subtile] = Do.DrawSubtile((ushort)(word & 0x3FF), (byte)(word >> 8), tileset.Graphics, paletteSet.Palettes, 0x20);
 			picture.Invalidate();
 			tilesetEditor.Modified = true;

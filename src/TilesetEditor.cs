@@ -17,6 +17,8 @@ namespace MAPJESTER
 		private PaletteSet paletteSet;
 		private Overlay overlay;
 		private State state = State.Instance;
+		private int tileLayer; // the layer and tile the tile editor shows
+		private int tileIndex;
 
 		private ToolStrip toolStrip = new ToolStrip();
 		private ToolStripButton[] layerButtons = new ToolStripButton[3];
@@ -67,7 +69,7 @@ namespace MAPJESTER
 			this.overlay = overlay;
 
 			if (TileEditor != null && !TileEditor.IsDisposed)
-				TileEditor.Reload(tileset, paletteSet, update, Layer, SelectedTile);
+				TileEditor.Reload(tileset, paletteSet, update, tileLayer, tileIndex);
 			picture.Invalidate();
 		}
 
@@ -128,10 +130,12 @@ namespace MAPJESTER
 			if (Layer >= tileset.Tilesets_tiles.Length)
 				return;
 			SelectedTile = e.Y / 16 * 16 + e.X / 16;
+			tileLayer = Layer;
+			tileIndex = SelectedTile;
 			if (TileEditor == null || TileEditor.IsDisposed)
-				TileEditor = new TileEditor(this, tileset, paletteSet, update, Layer, SelectedTile);
+				TileEditor = new TileEditor(this, tileset, paletteSet, update, tileLayer, tileIndex);
 			else
-				TileEditor.Reload(tileset, paletteSet, update, Layer, SelectedTile);
+				TileEditor.Reload(tileset, paletteSet, update, tileLayer, tileIndex);
 			TileEditor.Show();
 			TileEditor.BringToFront();
 		}

@@ -12,6 +12,7 @@ namespace MapJester.Tests
 		private PaletteSet ps;
 		private Tileset tileset;
 		private int updates;
+		private TilesetEditor editor;
 
 		/// <summary>Opens the test ROM and builds the tileset as the Locations form does.</summary>
 		private TilesetEditor Open()
@@ -21,7 +22,10 @@ namespace MapJester.Tests
 			ps = Model.PaletteSets[location.PaletteSetIndex];
 			tileset = new Tileset(location, ps);
 			SoliditySet ss = new SoliditySet(location.TilesetPackIndex);
-			return new TilesetEditor(tileset, ss, new Action(() => updates++), ps, new Overlay());
+			// Like the Locations form's update: redraw the tileset from its words, reload the editor.
+			Action update = null;
+			update = () => { updates++; tileset.RedrawTilesets(); editor.Reload(tileset, ss, update, ps, new Overlay()); };
+			return editor = new TilesetEditor(tileset, ss, update, ps, new Overlay());
 		}
 
 		private static object Field(object obj, string name)
@@ -56,7 +60,7 @@ namespace MapJester.Tests
 		[Fact]
 		public void AClickSelectsTheTileAndALayerButtonSwitchesTheLayer()
 		{
-			using (TilesetEditor editor = Open())
+			using (Open())
 			{
 				Invoke(editor, "picture_MouseClick", null, Mouse(3 * 16 + 5, 2 * 16 + 9));
 				Assert.Equal(35, editor.SelectedTile);
@@ -69,7 +73,7 @@ namespace MapJester.Tests
 		[Fact]
 		public void ASubtileChangedInTheTileEditorIsInTheRomAfterAssemble()
 		{
-			using (TilesetEditor editor = Open())
+			using (Open())
 			{
 				// Double-click tile 17 of L1, then pick its subtile 3 (bottom right).
 				Invoke(editor, "picture_MouseDoubleClick", null, Mouse(16 + 2, 16 + 2));
