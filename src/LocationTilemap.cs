@@ -109,8 +109,50 @@ namespace MAPJESTER
             bgw_progress = 0;
         }
 
+        /// <summary>
+        /// Writes the edited L1 and L2 tiles back to their compressed blocks. An edited tile's
+        /// word takes the tile's Index, Mirror and Invert and keeps the other bits of its word.
+        /// Edits go into the layer as stored in the ROM, so the tiles a tilemod put on the map
+        /// (State.TileMods) are not written with them. A layer without edits is left as it is,
+        /// and a layer whose edits do not fit its old block is kept for the next try.
+        /// </summary>
         public override void Assemble()
         {
+            TilemapPack tilemapPack = location.TilemapPack;
+            int[] offsets = new int[] { tilemapPack.L1_offset - 0xC00000, tilemapPack.L2_offset - 0xC00000 };
+            for (int layer = 0; layer < 2; layer++)
+            {
+                if (tilemaps_Tiles[layer] == null) { continue; }
+                byte[] stored = Comp.DecompressSD3_TILEMAPS(Model.ROM, offsets[layer]);
+                byte[] edited = (byte[])tilemaps_Bytes[layer].Clone();
+                bool changed = false;
+                // Only the map's width x height words are stored; the decoded layer is 64 wide.
+                byte[] block = new byte[Mask_width * Mask_height * 2];
+                for (int y = 0; y < Mask_height; y++)
+                {
+                    for (int x = 0; x < Mask_width; x++)
+                    {
+                        int placement = y * Width + x;
+                        Tile tile = tilemaps_Tiles[layer][placement];
+                        int word = Bits.GetShort(tilemaps_Bytes[layer], placement * 2);
+                        int newWord = (word & 0x3F00) | (tile.Index & 255) | (tile.Mirror ? 16384 : 0) | (tile.Invert ? 32768 : 0);
+                        if (newWord != word)
+                        {
+                            Bits.SetShort(stored, placement * 2, newWord);
+                            Bits.SetShort(edited, placement * 2, newWord);
+                            changed = true;
+                        }
+                        Bits.SetShort(block, (y * Mask_width + x) * 2, Bits.GetShort(stored, placement * 2));
+                    }
+                }
+                if (!changed) { continue; }
+
+                // The block follows the two bytes of width and height.
+                int offsetStart = offsets[layer] + 2;
+                int offsetEnd = offsetStart + Comp.BlockSize(Model.ROM, offsetStart);
+                int size = Model.Compress(block, Model.ROM, true, offsetStart, offsetEnd, offsetEnd - offsetStart, "the L" + (layer + 1) + " tilemap");
+                if (offsetStart + size <= offsetEnd) { tilemaps_Bytes[layer] = edited; }
+            }
         }
         #region Methods
 
