@@ -150,7 +150,7 @@ namespace MAPJESTER
                 // The block follows the two bytes of width and height.
                 int offsetStart = offsets[layer] + 2;
                 int offsetEnd = offsetStart + Comp.BlockSize(Model.ROM, offsetStart);
-                int size = Model.Compress(block, Model.ROM, true, offsetStart, offsetEnd, offsetEnd - offsetStart, "the L" + (layer + 1) + " tilemap");
+                int size = Model.Compress(block, Model.ROM, true, offsetStart, offsetEnd, block.Length, "L" + (layer + 1) + " tilemap");
                 if (offsetStart + size <= offsetEnd) { tilemaps_Bytes[layer] = edited; }
             }
         }

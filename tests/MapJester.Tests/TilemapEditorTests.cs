@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Forms;
+using MAPJESTER;
+using Xunit;
+
+namespace MapJester.Tests
+{
+	public class TilemapEditorTests : IDisposable
+	{
+		private Location location;
+		private LocationTilemap tilemap;
+		private TilesetEditor tilesetEditor;
+		private TilemapEditor editor;
+
+		// The objects as the Locations form builds them for location 0.
+		public TilemapEditorTests()
+		{
+			TestRom.Open();
+			location = Model.Locations[0];
+			PaletteSet paletteSet = Model.PaletteSets[location.PaletteSetIndex];
+			Tileset tileset = new Tileset(location, paletteSet);
+			tilemap = new LocationTilemap(location, tileset, null);
+			SoliditySet soliditySet = new SoliditySet(location.TilesetPackIndex);
+			Overlay overlay = new Overlay();
+			tilesetEditor = new TilesetEditor(tileset, soliditySet, (Action)(() => { }), paletteSet, overlay);
+			editor = new TilemapEditor(null, location, tilemap, soliditySet, tileset, overlay, null, tilesetEditor);
+		}
+
+		public void Dispose()
+		{
+			State.Instance.Draw = State.Instance.Fill = false;
+			editor.Dispose();
+			tilesetEditor.Dispose();
+		}
+
+		private LocationTilemap Reread()
+		{
+			return new LocationTilemap(location, new Tileset(location, Model.PaletteSets[location.PaletteSetIndex]), null);
+		}
+
+		private void Click(int x, int y)
+		{
+			typeof(TilemapEditor).GetMethod("picture_MouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(editor, new object[] { editor.Picture, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+		}
+
+		[Fact]
+		public void SetTileNumThenAssembleIsSeenByANewTilemap()
+		{
+			int before = tilemap.GetTileNum(0, 3 * 16, 2 * 16);
+			int tile = before == 5 ? 6 : 5;
+			tilemap.SetTileNum(tile, 0, 3 * 16, 2 * 16);
+			tilemap.Assemble();
+
+			LocationTilemap reread = Reread();
+			Assert.Equal(tile, reread.GetTileNum(0, 3 * 16, 2 * 16));
+			// The other tiles keep their words: (3,0) is 0x4002, tile 2 mirrored.
+			Assert.Equal(2, reread.GetTileNum(0, 3 * 16, 0));
+			Assert.True(reread.Tilemaps_Tiles[0][3].Mirror);
+		}
+
+		[Fact]
+		public void ADrawClickPutsTheTilesetEditorsSelectedTile()
+		{
+			State.Instance.Draw = true;
+			tilesetEditor.SelectedTile = 9;
+			Click(2 * 16 + 5, 1 * 16 + 3);
+
+			Assert.Equal(9, tilemap.GetTileNum(0, 2 * 16, 1 * 16));
+			Assert.True(editor.Modified);
+		}
+
+		[Fact]
+		public void FillReplacesOnlyTheConnectedRun()
+		{
+			// Tile 1 everywhere, split by a column of tile 2 at x = 4.
+			int width = location.TilemapPack.MapWidth, height = location.TilemapPack.MapHeight;
+			for (int y = 0; y < height; y++)
+				for (int x = 0; x < width; x++)
+					tilemap.SetTileNum(x == 4 ? 2 : 1, 0, x * 16, y * 16);
+
+			State.Instance.Fill = true;
+			tilesetEditor.SelectedTile = 7;
+			Click(16 + 8, 16 + 8);
+
+			for (int y = 0; y < height; y++)
+				for (int x = 0; x < width; x++)
+					Assert.Equal(x < 4 ? 7 : x == 4 ? 2 : 1, tilemap.GetTileNum(0, x * 16, y * 16));
+		}
+
+		[Fact]
+		public void AnEditThatDoesNotFitShowsTheMessageAndLeavesTheRom()
+		{
+			// The L2 block is stored tight, so tiles with no pattern do not fit in it.
+			int width = location.TilemapPack.MapWidth, height = location.TilemapPack.MapHeight;
+			Random random = new Random(1);
+			for (int y = 0; y < height; y++)
+				for (int x = 0; x < width; x++)
+					tilemap.SetTileNum(random.Next(256), 1, x * 16, y * 16);
+			byte[] before = (byte[])Model.ROM.Clone();
+
+			List<string> shown = Dialogs.Answer(() => tilemap.Assemble(), DialogResult.OK);
+
+			Assert.Single(shown);
+			Assert.Contains("L2 tilemap", shown[0]);
+			Assert.Equal(before, Model.ROM);
+		}
+	}
+}
