@@ -283,6 +283,7 @@ namespace MAPJESTER
 			state.Erase = erase.Checked;
 			state.Fill = fill.Checked;
 			state.Select = select.Checked;
+			if (!state.Select) { selection = Rectangle.Empty; }
 			Picture.Invalidate();
 		}
 		#endregion
