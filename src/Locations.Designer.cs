@@ -25,7 +25,9 @@ namespace MAPJESTER
 
             int exitPackPos = location.ExitPackIndex + 0xB0000;
 
-            ExitPack = new ExitPack(exitPackPos, tilemap, soliditySet);
+            // A location's exit pack is read once, so its edits stay while other locations are shown.
+            if (ExitPack == null)
+                ExitPack = new ExitPack(exitPackPos, tilemap, soliditySet);
 
             exitsEnterEvent.Value = ExitPack.Entrance;
             exitsUpperBits.Value = ExitPack.UpperBits;

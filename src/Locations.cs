@@ -22,6 +22,10 @@ namespace MAPJESTER
         private void arraysToolStripMenuItem_Click(object sender, EventArgs e)
         {
             fullPath = GetDirectoryPath("Select directory to export arrays to...");
+            if (fullPath == null)
+            {
+                return;
+            }
 
             fullPath = fullPath + "\\" + Model.GetFileNameWithoutPath() + " - Arrays\\";
 
@@ -90,11 +94,11 @@ namespace MAPJESTER
             byte[] solidSet2;
             foreach (TilesetPack pack in Model.TilesetPacks)
             {
-                // Tileset pointers are 3-byte entries at 0xD0000. TilesetL1 = 4 reads from
-                // 0xD000C.
+                // Tileset pointers are 3-byte entries, L1 at 0xD0000 and L2 at 0xD00D8.
+                // TilesetL1 = 4 reads from 0xD000C.
                 tilesetP1 = Bits.GetInt24(Model.ROM, ((pack.TilesetL1 * 3) + 0xD0000));
                 tileset1 = Comp.DecompressSD3_TILESETS(Model.ROM, tilesetP1 - 0xC00000);
-                tilesetP2 = Bits.GetInt24(Model.ROM, ((pack.TilesetL2 * 3) + 0xD0000));
+                tilesetP2 = Bits.GetInt24(Model.ROM, ((pack.TilesetL2 * 3) + 0xD00D8));
                 tileset2 = Comp.DecompressSD3_TILESETS(Model.ROM, tilesetP2 - 0xC00000);
 
                 graphicWriter = new BinaryWriter(File.Open(fullPath + "Tile Sets\\tileset." + tilesetP1.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
@@ -132,14 +136,14 @@ namespace MAPJESTER
         {
             BinaryWriter writer;
             string dir = GetDirectoryPath("Where do you want to save the graphic sets?");
-            dir = dir + "\\" + Model.GetFileNameWithoutPath() + " - Graphic Sets\\";
-
-            if (!CreateDir(dir))
+            if (dir == null)
             {
                 return;
             }
 
-            if (dir == null)
+            dir = dir + "\\" + Model.GetFileNameWithoutPath() + " - Graphic Sets\\";
+
+            if (!CreateDir(dir))
             {
                 return;
             }
@@ -231,8 +235,8 @@ namespace MAPJESTER
             }
 
             // Entries here are 7 bytes each from 0xD0750, and the graphics pack pointer is at byte
-            // 5. Index 2 gives 0xD0750 + 14 + 5 = 0xD0763. The pointer is relative to 0xC0000.
-            int pointer = ((index * 7) + 0xD0750 + 5); //Get Location Graphics Pack
+            // 5. Tileset pack 2 gives 0xD0750 + 14 + 5 = 0xD0763. The pointer is relative to 0xC0000.
+            int pointer = ((location.TilesetPackIndex * 7) + 0xD0750 + 5); //Get Location Graphics Pack
             tilesetPack.GraphicsPack_pointer = Bits.GetShort(Model.ROM, pointer);
             graphicsPack = new GraphicsPack(tilesetPack.GraphicsPack_pointer + 0xC0000);
             fullUpdate = true;
@@ -334,6 +338,7 @@ namespace MAPJESTER
             }
             #endregion Reset Destinations
 
+            ExitPack = null; // read again from the ROM by InitializeExitPack
             location = new Location(index);
             locationNum_ValueChanged(null, null);
         }
@@ -861,6 +866,8 @@ namespace MAPJESTER
             {
                 return;
             }
+
+            npcMap.Monster = npcMonster.Checked;
 
             // Updating is raised around the npcTypeByte write so npcTypeByte_ValueChanged does not
             // store the displayed value back.
