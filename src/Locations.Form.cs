@@ -440,18 +440,18 @@ namespace MAPJESTER
 			menuStrip = new MenuStrip();
 			menuStrip.Items.AddRange(new ToolStripItem[] { exportToolStripMenuItem, resetToolStripMenuItem });
 
-			// toolStrip1: the location number and its name
-			locationNum = new NumericUpDown { Maximum = 0x459, Width = 55 };
+			// toolStrip1: the location number, its name and the search box
+			locationNum = new NumericUpDown { Maximum = 0x459, MinimumSize = new Size(55, 0) };
 			locationNum.ValueChanged += locationNum_ValueChanged;
-			locationName = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DropDownWidth = 300, Width = 270 };
+			locationName = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DropDownWidth = 300, AutoSize = false, Width = 200 };
 			locationName.Items.AddRange(names);
 			locationName.SelectedIndexChanged += locationName_SelectedIndexChanged;
-			toolStrip1 = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
-			toolStrip1.Items.AddRange(new ToolStripItem[] { new ToolStripControlHost(locationNum), locationName });
-
-			// toolStrip2: the search box and the editors
-			searchBox = new ToolStripTextBox { ToolTipText = "Search location names" };
+			searchBox = new ToolStripTextBox { ToolTipText = "Search location names", AutoSize = false, Width = 80 };
 			searchBox.TextChanged += searchBox_TextChanged;
+			toolStrip1 = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
+			toolStrip1.Items.AddRange(new ToolStripItem[] { new ToolStripControlHost(locationNum), locationName, searchBox });
+
+			// toolStrip2: the editors
 			propertiesButton = Button("Props", "Show the properties", propertiesButton_Click, true);
 			propertiesButton.Checked = true;
 			openTilemap = Button("Map", "Tilemap editor", openTilemap_Click, true);
@@ -461,7 +461,7 @@ namespace MAPJESTER
 			openPreviewer = Button("Prev", "Previewer", openPreviewer_Click, false);
 			hexEditor = Button("Hex", "Hex editor at the location's header", hexEditor_Click, false);
 			toolStrip2 = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
-			toolStrip2.Items.AddRange(new ToolStripItem[] { searchBox, propertiesButton, openTilemap, openTileset, openPaletteEditor,
+			toolStrip2.Items.AddRange(new ToolStripItem[] { propertiesButton, openTilemap, openTileset, openPaletteEditor,
 				openGraphicEditor, openPreviewer, hexEditor });
 
 			// searchWindow: the names that contain the search text
@@ -622,7 +622,7 @@ namespace MAPJESTER
 
 		private CheckBox Check(Control parent, string text, int x, int y, EventHandler changed)
 		{
-			CheckBox check = Place(parent, new CheckBox { Text = text, ForeColor = Color.Gray }, x, y, 150);
+			CheckBox check = Place(parent, new CheckBox { Text = text, ForeColor = Color.Gray, AutoSize = true }, x, y + 2, 0);
 			check.CheckedChanged += changed;
 			check.CheckedChanged += MarkModified;
 			return check;
