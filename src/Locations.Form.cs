@@ -128,6 +128,7 @@ namespace MAPJESTER
 		{
 			if (searchResults.SelectedIndex >= 0)
 			{
+				searchWindow.Hide();
 				locationNum.Value = locationName.Items.IndexOf(searchResults.SelectedItem);
 			}
 		}
@@ -366,7 +367,7 @@ namespace MAPJESTER
 		private ToolStrip toolStrip1, toolStrip2;
 		private NumericUpDown locationNum;
 		private ToolStripComboBox locationName;
-		private ToolStripTextBox searchBox;
+		private TextBox searchBox;
 		private ToolStripButton propertiesButton, openTilemap, openTileset, openPaletteEditor, openGraphicEditor, openPreviewer, hexEditor;
 		private Form searchWindow;
 		private ListBox searchResults;
@@ -446,10 +447,11 @@ namespace MAPJESTER
 			locationName = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DropDownWidth = 300, AutoSize = false, Width = 200 };
 			locationName.Items.AddRange(names);
 			locationName.SelectedIndexChanged += locationName_SelectedIndexChanged;
-			searchBox = new ToolStripTextBox { ToolTipText = "Search location names", AutoSize = false, Width = 80 };
+			searchBox = new TextBox { MinimumSize = new Size(80, 0) };
 			searchBox.TextChanged += searchBox_TextChanged;
 			toolStrip1 = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
-			toolStrip1.Items.AddRange(new ToolStripItem[] { new ToolStripControlHost(locationNum), locationName, searchBox });
+			toolStrip1.Items.AddRange(new ToolStripItem[] { new ToolStripControlHost(locationNum), locationName,
+				new ToolStripControlHost(searchBox) { ToolTipText = "Search location names" } });
 
 			// toolStrip2: the editors
 			propertiesButton = Button("Props", "Show the properties", propertiesButton_Click, true);

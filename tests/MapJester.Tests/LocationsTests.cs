@@ -87,7 +87,7 @@ namespace MapJester.Tests
 			AssertShows(form, 1);
 
 			Set(form, "locationNum", 0);
-			Get<ToolStripTextBox>(form, "searchBox").Text = "debug room 1";
+			Get<TextBox>(form, "searchBox").Text = "debug room 1";
 			ListBox results = Get<ListBox>(form, "searchResults");
 			Assert.True(Get<Form>(form, "searchWindow").Visible);
 			Assert.All(results.Items.Cast<string>(), name => Assert.Contains("Debug Room 1", name));
