@@ -169,9 +169,6 @@ namespace MapJester.Tests
 		public void ExportWritesTheArraysAndGraphicSetsFolders()
 		{
 			Locations form = Open(out string path);
-			// Tileset packs 1 and on name tileset 0 for L2 too; give it the L2 tileset's pointer.
-			Bits.SetShort(Model.ROM, 0xD00D8, 0x8C00);
-			Model.ROM[0xD00DA] = 0xCD;
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			typeof(NewForm).GetField("lastDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, dir);
