@@ -11,8 +11,6 @@ namespace MapJester.Tests
 		private Location location;
 		private PaletteSet ps;
 		private Tileset tileset;
-		private int updates;
-		private TilesetEditor editor;
 
 		/// <summary>Opens the test ROM and builds the tileset as the Locations form does.</summary>
 		private TilesetEditor Open()
@@ -22,10 +20,7 @@ namespace MapJester.Tests
 			ps = Model.PaletteSets[location.PaletteSetIndex];
 			tileset = new Tileset(location, ps);
 			SoliditySet ss = new SoliditySet(location.TilesetPackIndex);
-			// Like the Locations form's update: redraw the tileset from its words, reload the editor.
-			Action update = null;
-			update = () => { updates++; tileset.RedrawTilesets(); editor.Reload(tileset, ss, update, ps, new Overlay()); };
-			return editor = new TilesetEditor(tileset, ss, update, ps, new Overlay());
+			return new TilesetEditor(tileset, ss, new Action(() => { }), ps, new Overlay());
 		}
 
 		private static object Field(object obj, string name)
@@ -60,7 +55,7 @@ namespace MapJester.Tests
 		[Fact]
 		public void AClickSelectsTheTileAndALayerButtonSwitchesTheLayer()
 		{
-			using (Open())
+			using (TilesetEditor editor = Open())
 			{
 				Invoke(editor, "picture_MouseClick", null, Mouse(3 * 16 + 5, 2 * 16 + 9));
 				Assert.Equal(35, editor.SelectedTile);
@@ -71,32 +66,46 @@ namespace MapJester.Tests
 		}
 
 		[Fact]
-		public void ASubtileChangedInTheTileEditorIsInTheRomAfterAssemble()
+		public void OnTheLocationsFormAPickedTileIsDrawnAndASubtileEditShowsAndIsSavedOnYes()
 		{
-			using (Open())
-			{
-				// Double-click tile 17 of L1, then pick its subtile 3 (bottom right).
-				Invoke(editor, "picture_MouseDoubleClick", null, Mouse(16 + 2, 16 + 2));
-				TileEditor tileEditor = editor.TileEditor;
-				Invoke(tileEditor, "picture_MouseClick", null, Mouse(100, 100));
-				((NumericUpDown)Field(tileEditor, "graphic")).Value = 0x82;
-				((NumericUpDown)Field(tileEditor, "palette")).Value = 5;
-				((CheckBox)Field(tileEditor, "mirror")).Checked = true;
-				((CheckBox)Field(tileEditor, "invert")).Checked = true;
-				tileEditor.Close();
+			string path = TestRom.Open();
+			Locations form = new Locations();
+			form.Show();
+			TilesetEditor tilesetEditor = (TilesetEditor)Field(form, "tilesetEditor");
+			TilemapEditor tilemapEditor = (TilemapEditor)Field(form, "tilemapEditor");
 
-				Subtile shown = tileset.Tilesets_tiles[0][17].Subtiles[3];
-				Assert.Equal(0x82, shown.Index);
-				Assert.True(editor.Modified);
-				Assert.NotEqual(0, updates);
+			// Pick tile 5 in the tileset and draw it at (6,0) of the L1 map.
+			Invoke(tilesetEditor, "picture_MouseClick", null, Mouse(5 * 16 + 3, 3));
+			State.Instance.Draw = true;
+			Invoke(tilemapEditor, "picture_MouseDown", tilemapEditor.Picture, Mouse(6 * 16 + 3, 3));
+			State.Instance.Draw = false;
+			Assert.Equal(5, ((LocationTilemap)Field(form, "tilemap")).GetTileNum(0, 6 * 16, 0));
 
-				tileset.Assemble(256);
-				Subtile saved = new Tileset(location, ps).Tilesets_tiles[0][17].Subtiles[3];
-				Assert.Equal(0x82, saved.Index);
-				Assert.Equal(5, saved.Palette);
-				Assert.True(saved.Mirror && saved.Invert);
-				Assert.Equal(shown.Pixels, saved.Pixels);
-			}
+			// Tile 2 is at (2,0) of the map; its subtile 3 becomes graphic 0 (0x80), palette 5, inverted.
+			int before = ((LocationTilemap)Field(form, "tilemap")).Pixels[12 * 1024 + 2 * 16 + 12];
+			Invoke(tilesetEditor, "picture_MouseDoubleClick", null, Mouse(2 * 16 + 3, 3));
+			TileEditor tileEditor = tilesetEditor.TileEditor;
+			Invoke(tileEditor, "picture_MouseClick", null, Mouse(100, 100));
+			((NumericUpDown)Field(tileEditor, "graphic")).Value = 0x80;
+			((NumericUpDown)Field(tileEditor, "palette")).Value = 5;
+			((CheckBox)Field(tileEditor, "invert")).Checked = true;
+			Assert.True(tilesetEditor.Modified);
+			Assert.Equal(0x80, ((Tileset)Field(form, "tileset")).Tilesets_tiles[0][2].Subtiles[3].Index);
+			LocationTilemap map = (LocationTilemap)Field(form, "tilemap");
+			Assert.Equal(0x80, map.Tilemaps_Tiles[0][2].Subtiles[3].Index);
+			Assert.NotEqual(before, map.Pixels[12 * 1024 + 2 * 16 + 12]);
+
+			Dialogs.Answer(form.Close, DialogResult.Yes);
+			Model.WriteRom();
+			using (MainWindow window = new MainWindow())
+				window.OpenMRUFile(path);
+			location = Model.Locations[0];
+			tileset = new Tileset(location, Model.PaletteSets[location.PaletteSetIndex]);
+			Subtile saved = tileset.Tilesets_tiles[0][2].Subtiles[3];
+			Assert.Equal(0x80, saved.Index);
+			Assert.Equal(5, saved.Palette);
+			Assert.True(saved.Invert && !saved.Mirror);
+			Assert.Equal(5, new LocationTilemap(location, tileset, null).GetTileNum(0, 6 * 16, 0));
 		}
 
 		[Fact]
