@@ -182,6 +182,8 @@ namespace MAPJESTER
 		// The tool's action at a tile, on a click or while dragging.
 		private void Edit(int tx, int ty, bool drag)
 		{
+			// The tileset editor may show L3, which the map has no tiles for.
+			if (tilemap.Tilemaps_Tiles[layer] == null) { return; }
 			if (state.Draw) { SetTile(tilesetEditor.SelectedTile, tx, ty); }
 			else if (state.Erase) { SetTile(0, tx, ty); }
 			else if (state.Fill && !drag) { Fill(layer, tx, ty, tilesetEditor.SelectedTile); }
@@ -272,6 +274,7 @@ namespace MAPJESTER
 		{
 			state.TileGrid = tileGrid.Checked;
 			Picture.Invalidate();
+			tilesetEditor.Invalidate(true);
 		}
 
 		// The tools act like radio buttons: checking one unchecks the others.
