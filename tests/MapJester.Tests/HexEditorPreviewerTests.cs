@@ -13,16 +13,6 @@ namespace MapJester.Tests
 {
 	public class HexEditorPreviewerTests
 	{
-		private static object Get(object obj, string name)
-		{
-			return obj.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(obj);
-		}
-
-		private static object Invoke(object obj, string name)
-		{
-			return obj.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(obj, null);
-		}
-
 		private static string Emulator()
 		{
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -46,11 +36,11 @@ namespace MapJester.Tests
 			editor.SetOffset(0xB73DC);
 			editor.Compare();
 
-			ListViewItem row = ((ListView)Get(editor, "view")).Items[offset / 16];
+			ListViewItem row = ((ListView)Private.Field(editor, "view")).Items[offset / 16];
 			Assert.Equal(offset / 16 * 16, Convert.ToInt32(row.Text, 16));
 			Assert.Equal(Color.Red, row.SubItems[1 + offset % 16].ForeColor);
 			Assert.NotEqual(Color.Red, row.SubItems[2 + offset % 16].ForeColor);
-			ListBox changes = (ListBox)Get(editor, "changes");
+			ListBox changes = (ListBox)Private.Field(editor, "changes");
 			Assert.Equal(new object[] { offset.ToString("X6") + " (1)" }, changes.Items.Cast<object>().ToArray());
 		}
 
@@ -65,10 +55,10 @@ namespace MapJester.Tests
 				// Destination 5 is the one entrance into location 1.
 				using (Previewer previewer = new Previewer(1, EType.Location))
 				{
-					ListView list = (ListView)Get(previewer, "entranceList");
+					ListView list = (ListView)Private.Field(previewer, "entranceList");
 					Assert.Equal(new[] { "5", "3", "4", "2" }, Assert.Single(list.Items.Cast<ListViewItem>()).SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
 					byte[] record = Bits.GetBytes(Model.ROM, 0xB49DC + 5 * 4, 4);
-					using (Process emulator = (Process)Invoke(previewer, "Launch"))
+					using (Process emulator = (Process)Private.Invoke(previewer, "Launch"))
 					{
 						Assert.True(emulator.WaitForExit(20000));
 						Assert.Equal(0, emulator.ExitCode);
@@ -106,7 +96,7 @@ namespace MapJester.Tests
 			using (Previewer previewer = new Previewer(2, EType.Location))
 			{
 				object launched = "not run";
-				List<string> shown = Dialogs.Answer(() => launched = Invoke(previewer, "Launch"), DialogResult.OK);
+				List<string> shown = Dialogs.Answer(() => launched = Private.Invoke(previewer, "Launch"), DialogResult.OK);
 				Assert.Null(launched);
 				Assert.Contains("No entrance leads into location 2", Assert.Single(shown));
 				Assert.False(File.Exists(Preview(path)));

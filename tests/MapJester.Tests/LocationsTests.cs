@@ -13,11 +13,6 @@ namespace MapJester.Tests
 	/// </summary>
 	public class LocationsTests
 	{
-		private static T Get<T>(object form, string name)
-		{
-			return (T)typeof(Locations).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-		}
-
 		private static object Property(object form, string name)
 		{
 			return typeof(Locations).GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(form);
@@ -33,12 +28,12 @@ namespace MapJester.Tests
 
 		private static decimal Value(Locations form, string name)
 		{
-			return Get<NumericUpDown>(form, name).Value;
+			return Private.Field<NumericUpDown>(form, name).Value;
 		}
 
 		private static void Set(Locations form, string name, int value)
 		{
-			Get<NumericUpDown>(form, name).Value = value;
+			Private.Field<NumericUpDown>(form, name).Value = value;
 		}
 
 		/// <summary>
@@ -47,15 +42,15 @@ namespace MapJester.Tests
 		private static void AssertShows(Locations form, int n)
 		{
 			Assert.Equal(n, Value(form, "locationNum"));
-			Assert.Equal(Lists.Numerize(Lists.LocationNames, n, 4), Get<ToolStripComboBox>(form, "locationName").Text);
+			Assert.Equal(Lists.Numerize(Lists.LocationNames, n, 4), Private.Field<ToolStripComboBox>(form, "locationName").Text);
 			Assert.Equal((n == 0 ? TestRom.TilemapPack0 : TestRom.TilemapPack1) - 0xB0000, Value(form, "tilemapPackPTR"));
 			Assert.Equal(n == 0 ? TestRom.Width0 : TestRom.Width1, Value(form, "tilemapWidth"));
 			Assert.Equal(n == 0 ? TestRom.PaletteSet0 : TestRom.PaletteSet1, Value(form, "mapPaletteSetNum"));
 			Assert.Equal(n == 0 ? TestRom.ColorSwitch0 : TestRom.ColorSwitch1, Value(form, "spriteColorSwitch"));
-			Assert.Equal(n == 1, Get<CheckedListBox>(form, "byte5Bits").GetItemChecked(6));
-			Assert.Equal(n == 1, Get<CheckBox>(form, "npcMonster").Checked);
+			Assert.Equal(n == 1, Private.Field<CheckedListBox>(form, "byte5Bits").GetItemChecked(6));
+			Assert.Equal(n == 1, Private.Field<CheckBox>(form, "npcMonster").Checked);
 			Assert.Equal(n == 0 ? 0x1234 : 0x42, Value(form, "npcScript"));
-			Assert.Equal(n == 0 ? 3 : 1, Get<ListBox>(form, "exitsListBox").Items.Count);
+			Assert.Equal(n == 0 ? 3 : 1, Private.Field<ListBox>(form, "exitsListBox").Items.Count);
 			Assert.Equal(n == 0 ? TestRom.Entrance0 : TestRom.Entrance1, Value(form, "exitsEnterEvent"));
 		}
 
@@ -83,13 +78,13 @@ namespace MapJester.Tests
 			AssertShows(form, 1);
 
 			Set(form, "locationNum", 0);
-			Get<ToolStripComboBox>(form, "locationName").SelectedIndex = 1;
+			Private.Field<ToolStripComboBox>(form, "locationName").SelectedIndex = 1;
 			AssertShows(form, 1);
 
 			Set(form, "locationNum", 0);
-			Get<TextBox>(form, "searchBox").Text = "debug room 1";
-			ListBox results = Get<ListBox>(form, "searchResults");
-			Assert.True(Get<Form>(form, "searchWindow").Visible);
+			Private.Field<TextBox>(form, "searchBox").Text = "debug room 1";
+			ListBox results = Private.Field<ListBox>(form, "searchResults");
+			Assert.True(Private.Field<Form>(form, "searchWindow").Visible);
 			Assert.All(results.Items.Cast<string>(), name => Assert.Contains("Debug Room 1", name));
 			results.SelectedItem = Lists.Numerize(Lists.LocationNames, 1, 4);
 			AssertShows(form, 1);
@@ -106,11 +101,11 @@ namespace MapJester.Tests
 			Location location = Model.Locations[0];
 			Set(form, "tilemapWidth", 7);
 			Set(form, "spriteColorSwitch", 9);
-			Get<CheckedListBox>(form, "byte5Bits").SetItemChecked(1, true);
+			Private.Field<CheckedListBox>(form, "byte5Bits").SetItemChecked(1, true);
 			Set(form, "tilemodX", 3);
 			Set(form, "npcScript", 0x4321);
 			Set(form, "npcX0", 7);
-			Get<ListBox>(form, "exitsListBox").SelectedIndex = 0;
+			Private.Field<ListBox>(form, "exitsListBox").SelectedIndex = 0;
 			Set(form, "exitsEnterEvent", 0x456);
 			Set(form, "exitsDestX", 20);
 			Assert.True(form.Modified);
@@ -149,17 +144,17 @@ namespace MapJester.Tests
 		{
 			Locations form = Open(out string path);
 			Set(form, "locationNum", 1);
-			CheckBox monster = Get<CheckBox>(form, "npcMonster");
+			CheckBox monster = Private.Field<CheckBox>(form, "npcMonster");
 			monster.Checked = false;
 			Assert.False(Model.Locations[1].NPCMap.Monster);
-			Assert.Equal("Sprite", Get<Label>(form, "labelNpcType").Text);
-			Dialogs.Answer(Get<ToolStripMenuItem>(form, "resetNPCMapToolStripMenuItem").PerformClick, DialogResult.Yes);
+			Assert.Equal("Sprite", Private.Field<Label>(form, "labelNpcType").Text);
+			Dialogs.Answer(Private.Field<ToolStripMenuItem>(form, "resetNPCMapToolStripMenuItem").PerformClick, DialogResult.Yes);
 			Assert.True(Model.Locations[1].NPCMap.Monster);
 			Assert.True(monster.Checked);
 
 			// Location 1 uses tileset pack 0, whose graphics pack pointer is read again.
 			Model.TilesetPacks[0].GraphicsPack_pointer = 0x1234;
-			Dialogs.Answer(Get<ToolStripMenuItem>(form, "resetGraphicsPackToolStripMenuItem").PerformClick, DialogResult.Yes);
+			Dialogs.Answer(Private.Field<ToolStripMenuItem>(form, "resetGraphicsPackToolStripMenuItem").PerformClick, DialogResult.Yes);
 			Assert.Equal(TestRom.GraphicsPack - 0xC0000, Model.TilesetPacks[0].GraphicsPack_pointer);
 			Assert.Same(Model.GraphicsPacks[0], Property(form, "graphicsPack"));
 			Dialogs.Answer(form.Close, DialogResult.No);
@@ -172,8 +167,8 @@ namespace MapJester.Tests
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			typeof(NewForm).GetField("lastDirectory", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, dir);
-			ToolStripMenuItem arrays = Get<ToolStripMenuItem>(form, "arraysToolStripMenuItem");
-			ToolStripMenuItem graphicSets = Get<ToolStripMenuItem>(form, "graphicSetsToolStripMenuItem");
+			ToolStripMenuItem arrays = Private.Field<ToolStripMenuItem>(form, "arraysToolStripMenuItem");
+			ToolStripMenuItem graphicSets = Private.Field<ToolStripMenuItem>(form, "graphicSetsToolStripMenuItem");
 
 			Dialogs.Answer(arrays.PerformClick, DialogResult.Cancel);
 			Dialogs.Answer(graphicSets.PerformClick, DialogResult.Cancel);
@@ -197,7 +192,7 @@ namespace MapJester.Tests
 		public void ExitEditsSurviveMovingAwayAndBack()
 		{
 			Locations form = Open(out string path);
-			Get<ListBox>(form, "exitsListBox").SelectedIndex = 1;
+			Private.Field<ListBox>(form, "exitsListBox").SelectedIndex = 1;
 			Set(form, "exitFunction", 4);
 			ExitPack exitPack = form.ExitPack;
 			Set(form, "locationNum", 1);
@@ -205,7 +200,7 @@ namespace MapJester.Tests
 			Set(form, "locationNum", 0);
 			Assert.Same(exitPack, form.ExitPack);
 			Assert.Equal(4, exitPack.Exits[1].Function);
-			Get<ListBox>(form, "exitsListBox").SelectedIndex = 1;
+			Private.Field<ListBox>(form, "exitsListBox").SelectedIndex = 1;
 			Assert.Equal(4, Value(form, "exitFunction"));
 			Dialogs.Answer(form.Close, DialogResult.No);
 		}

@@ -12,16 +12,6 @@ namespace MapJester.Tests
 	{
 		private int updates;
 
-		private static object Invoke(object obj, string name, params object[] args)
-		{
-			return obj.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(obj, args);
-		}
-
-		private static MouseEventArgs Mouse(int x, int y)
-		{
-			return new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
-		}
-
 		/// <summary>
 		/// The colour index of pixel (x, y) of 4bpp subtile n, read from its planes as the design gives them.
 		/// </summary>
@@ -62,11 +52,11 @@ namespace MapJester.Tests
 				if ((Drawing)item.Tag == mode)
 					item.PerformClick();
 			if (color >= 0)
-				Invoke(editor, "palettePicture_MouseDown", null, Mouse(color * 12 + 2, 2));
-			Invoke(editor, "subtilePicture_MouseDown", null, Mouse(xy[0] * 24 + 5, xy[1] * 24 + 5));
+				Private.Invoke(editor, "palettePicture_MouseDown", null, Private.Mouse(color * 12 + 2, 2));
+			Private.Invoke(editor, "subtilePicture_MouseDown", null, Private.Mouse(xy[0] * 24 + 5, xy[1] * 24 + 5));
 			for (int i = 2; i < xy.Length; i += 2)
-				Invoke(editor, "subtilePicture_MouseMove", null, Mouse(xy[i] * 24 + 5, xy[i + 1] * 24 + 5));
-			Invoke(editor, "subtilePicture_MouseUp", null, Mouse(0, 0));
+				Private.Invoke(editor, "subtilePicture_MouseMove", null, Private.Mouse(xy[i] * 24 + 5, xy[i + 1] * 24 + 5));
+			Private.Invoke(editor, "subtilePicture_MouseUp", null, Private.Mouse(0, 0));
 		}
 
 		private static void Check(byte[] graphics, Func<int, int, int> expected)
@@ -87,13 +77,13 @@ namespace MapJester.Tests
 				// A click on palette 2, colour 5 opens the colour dialog, preset to the swatch's
 				// colour; OK puts it back and tells the owner.
 				int old = ps.Palettes[2][5];
-				List<string> shown = Dialogs.Answer(() => Invoke(editor, "picture_MouseClick", null, Mouse(5 * 20 + 3, 2 * 20 + 3)), DialogResult.OK);
+				List<string> shown = Dialogs.Answer(() => Private.Invoke(editor, "picture_MouseClick", null, Private.Mouse(5 * 20 + 3, 2 * 20 + 3)), DialogResult.OK);
 				Assert.Single(shown);
 				Assert.Equal(1, updates);
 				Assert.Equal(old, ps.Palettes[2][5]);
 
 				// The step the click takes with the dialog's colour: 5 bits a channel.
-				Invoke(editor, "SetColor", 2, 5, Color.FromArgb(0x17, 0x34, 0xFF));
+				Private.Invoke(editor, "SetColor", 2, 5, Color.FromArgb(0x17, 0x34, 0xFF));
 				Assert.Equal(2, updates);
 				ps.Assemble();
 				Assert.Equal((31 << 10) | (6 << 5) | 2, Bits.GetShort(Model.ROM, 0xD0000 + index * 8 * 32 + 2 * 32 + 5 * 2));
@@ -149,20 +139,20 @@ namespace MapJester.Tests
 				Assert.NotEqual(filled, drawn);
 
 				KeyEventArgs undo = new KeyEventArgs(Keys.Control | Keys.Z), redo = new KeyEventArgs(Keys.Control | Keys.Y);
-				Invoke(editor, "GraphicEditor_KeyDown", editor, undo);
+				Private.Invoke(editor, "GraphicEditor_KeyDown", editor, undo);
 				Assert.Equal(filled, graphics);
-				Invoke(editor, "GraphicEditor_KeyDown", editor, undo);
+				Private.Invoke(editor, "GraphicEditor_KeyDown", editor, undo);
 				Assert.Equal(original, graphics);
-				Invoke(editor, "GraphicEditor_KeyDown", editor, redo);
-				Invoke(editor, "GraphicEditor_KeyDown", editor, redo);
+				Private.Invoke(editor, "GraphicEditor_KeyDown", editor, redo);
+				Private.Invoke(editor, "GraphicEditor_KeyDown", editor, redo);
 				Assert.Equal(drawn, graphics);
 				Assert.Equal(6, updates);
 
 				// A new stroke after an undo leaves nothing to redo.
-				Invoke(editor, "GraphicEditor_KeyDown", editor, undo);
+				Private.Invoke(editor, "GraphicEditor_KeyDown", editor, undo);
 				Stroke(editor, Drawing.Erase, -1, 0, 0);
 				byte[] erased = (byte[])graphics.Clone();
-				Invoke(editor, "GraphicEditor_KeyDown", editor, redo);
+				Private.Invoke(editor, "GraphicEditor_KeyDown", editor, redo);
 				Assert.Equal(erased, graphics);
 			}
 		}

@@ -42,8 +42,7 @@ namespace MapJester.Tests
 
 		private void Click(int x, int y)
 		{
-			typeof(TilemapEditor).GetMethod("picture_MouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
-				.Invoke(editor, new object[] { editor.Picture, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+			Private.Invoke(editor, "picture_MouseDown", editor.Picture, Private.Mouse(x, y));
 		}
 
 		[Fact]

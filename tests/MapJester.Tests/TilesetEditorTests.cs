@@ -23,21 +23,6 @@ namespace MapJester.Tests
 			return new TilesetEditor(tileset, ss, new Action(() => { }), ps, new Overlay());
 		}
 
-		private static object Field(object obj, string name)
-		{
-			return obj.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(obj);
-		}
-
-		private static void Invoke(object obj, string name, params object[] args)
-		{
-			obj.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(obj, args);
-		}
-
-		private static MouseEventArgs Mouse(int x, int y)
-		{
-			return new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
-		}
-
 		[Fact]
 		public void DrawTilesetTurnsTilesBackIntoTheirWords()
 		{
@@ -57,10 +42,10 @@ namespace MapJester.Tests
 		{
 			using (TilesetEditor editor = Open())
 			{
-				Invoke(editor, "picture_MouseClick", null, Mouse(3 * 16 + 5, 2 * 16 + 9));
+				Private.Invoke(editor, "picture_MouseClick", null, Private.Mouse(3 * 16 + 5, 2 * 16 + 9));
 				Assert.Equal(35, editor.SelectedTile);
 
-				((ToolStripButton[])Field(editor, "layerButtons"))[1].PerformClick();
+				((ToolStripButton[])Private.Field(editor, "layerButtons"))[1].PerformClick();
 				Assert.Equal(1, editor.Layer);
 			}
 		}
@@ -71,27 +56,27 @@ namespace MapJester.Tests
 			string path = TestRom.Open();
 			Locations form = new Locations();
 			form.Show();
-			TilesetEditor tilesetEditor = (TilesetEditor)Field(form, "tilesetEditor");
-			TilemapEditor tilemapEditor = (TilemapEditor)Field(form, "tilemapEditor");
+			TilesetEditor tilesetEditor = (TilesetEditor)Private.Field(form, "tilesetEditor");
+			TilemapEditor tilemapEditor = (TilemapEditor)Private.Field(form, "tilemapEditor");
 
 			// Pick tile 5 in the tileset and draw it at (6,0) of the L1 map.
-			Invoke(tilesetEditor, "picture_MouseClick", null, Mouse(5 * 16 + 3, 3));
+			Private.Invoke(tilesetEditor, "picture_MouseClick", null, Private.Mouse(5 * 16 + 3, 3));
 			State.Instance.Draw = true;
-			Invoke(tilemapEditor, "picture_MouseDown", tilemapEditor.Picture, Mouse(6 * 16 + 3, 3));
+			Private.Invoke(tilemapEditor, "picture_MouseDown", tilemapEditor.Picture, Private.Mouse(6 * 16 + 3, 3));
 			State.Instance.Draw = false;
-			Assert.Equal(5, ((LocationTilemap)Field(form, "tilemap")).GetTileNum(0, 6 * 16, 0));
+			Assert.Equal(5, ((LocationTilemap)Private.Field(form, "tilemap")).GetTileNum(0, 6 * 16, 0));
 
 			// Tile 2 is at (2,0) of the map; its subtile 3 becomes graphic 0 (0x80), palette 5, inverted.
-			int before = ((LocationTilemap)Field(form, "tilemap")).Pixels[12 * 1024 + 2 * 16 + 12];
-			Invoke(tilesetEditor, "picture_MouseDoubleClick", null, Mouse(2 * 16 + 3, 3));
+			int before = ((LocationTilemap)Private.Field(form, "tilemap")).Pixels[12 * 1024 + 2 * 16 + 12];
+			Private.Invoke(tilesetEditor, "picture_MouseDoubleClick", null, Private.Mouse(2 * 16 + 3, 3));
 			TileEditor tileEditor = tilesetEditor.TileEditor;
-			Invoke(tileEditor, "picture_MouseClick", null, Mouse(100, 100));
-			((NumericUpDown)Field(tileEditor, "graphic")).Value = 0x80;
-			((NumericUpDown)Field(tileEditor, "palette")).Value = 5;
-			((CheckBox)Field(tileEditor, "invert")).Checked = true;
+			Private.Invoke(tileEditor, "picture_MouseClick", null, Private.Mouse(100, 100));
+			((NumericUpDown)Private.Field(tileEditor, "graphic")).Value = 0x80;
+			((NumericUpDown)Private.Field(tileEditor, "palette")).Value = 5;
+			((CheckBox)Private.Field(tileEditor, "invert")).Checked = true;
 			Assert.True(tilesetEditor.Modified);
-			Assert.Equal(0x80, ((Tileset)Field(form, "tileset")).Tilesets_tiles[0][2].Subtiles[3].Index);
-			LocationTilemap map = (LocationTilemap)Field(form, "tilemap");
+			Assert.Equal(0x80, ((Tileset)Private.Field(form, "tileset")).Tilesets_tiles[0][2].Subtiles[3].Index);
+			LocationTilemap map = (LocationTilemap)Private.Field(form, "tilemap");
 			Assert.Equal(0x80, map.Tilemaps_Tiles[0][2].Subtiles[3].Index);
 			Assert.NotEqual(before, map.Pixels[12 * 1024 + 2 * 16 + 12]);
 
