@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using System.Text;
 using MAPJESTER;
 using Xunit;
@@ -61,6 +64,38 @@ namespace MapJester.Tests
 				Assert.Equal(saved, Model.ROM);
 				Assert.StartsWith(path + "\r\n", Model.History);
 			}
+		}
+
+		[Fact]
+		public void RecentFilesReopenTheFirstAndExitAsksToSaveAChangedImage()
+		{
+			string first = Write(Image("FIRST"));
+			string second = Write(Image("SECOND"));
+			MainWindow window = new MainWindow();
+			window.Show();
+			window.OpenMRUFile(first);
+			window.OpenMRUFile(second);
+			ToolStripStatusLabel status = Private.Field<ToolStripStatusLabel>(window, "status");
+			Assert.StartsWith("SECOND", status.Text);
+
+			ToolStripMenuItem recent = Private.Field<ToolStripMenuItem>(window, "recentFiles");
+			Assert.Equal(second, recent.DropDownItems[0].Text);
+			recent.DropDownItems[1].PerformClick();
+			Assert.StartsWith("FIRST", status.Text);
+			Assert.Equal("FIRST", Model.GetRomName().Trim());
+
+			window.Close();
+			Assert.True(window.IsDisposed);
+			window = new MainWindow();
+			window.Show();
+			window.OpenMRUFile(first);
+			Model.ROM[0x3000] = 1;
+			List<string> asked = Dialogs.Answer(window.Close, DialogResult.Cancel);
+			Assert.Contains("changed", asked.Single());
+			Assert.False(window.IsDisposed);
+			Dialogs.Answer(window.Close, DialogResult.Yes);
+			Assert.True(window.IsDisposed);
+			Assert.Equal(1, File.ReadAllBytes(first)[0x3000]);
 		}
 
 		[Fact]
