@@ -99,6 +99,21 @@ namespace MapJester.Tests
 		}
 
 		[Fact]
+		public void ABlockRewrittenSmallerKeepsItsRoomForTheNextWrite()
+		{
+			TestRom.Open();
+			byte[] noise = new byte[64];
+			new Random(1).NextBytes(noise);
+			int start = 0x2F0000;
+			Model.Compress(noise, Model.ROM, true, start, start + 80, noise.Length, "test block");
+			Model.Compress(new byte[64], Model.ROM, true, start, start + Comp.BlockSize(Model.ROM, start), 64, "test block");
+			// An undo puts the noise back: it must fit the room the block had, not just the smaller block.
+			List<string> shown = Dialogs.Answer(() => Model.Compress(noise, Model.ROM, true, start, start + Comp.BlockSize(Model.ROM, start), 64, "test block"), DialogResult.OK);
+			Assert.Empty(shown);
+			Assert.Equal(noise, Comp.DecompressSD3_TILESETS(Model.ROM, start));
+		}
+
+		[Fact]
 		public void HeaderIsStrippedOnReadAndPutBackOnSave()
 		{
 			byte[] file = new byte[0x200 + 0x100000];
