@@ -242,17 +242,39 @@ namespace MAPJESTER
         /// </summary>
         public void Assemble(int width, int layer)
         {
-            int offset;
+            AssembleWords(layer);
+            AssembleGraphics();
             if (layer < tilesets_tiles.Length)
-            {
-                DrawTileset(tilesets_tiles[layer], tilesets_index[layer]);
-                if (layer == 0)
-                    offset = Bits.GetInt24(rom, tilesetPack.TilesetL1 * 0x3 + 0xD0000) - 0xC00000;
-                else
-                    offset = Bits.GetInt24(rom, tilesetPack.TilesetL2 * 0x3 + 0xD00D8) - 0xC00000;
-                Model.Compress(tilesets_index[layer], rom, true, offset, offset + Comp.BlockSize(rom, offset), tilesets_index[layer].Length, "tileset L" + (layer + 1));
-            }
+                RedrawTilesets(layer);
+        }
 
+        /// <summary>
+        /// Assemble(width, layer) for L1 and L2, the graphics written once.
+        /// </summary>
+        public void Assemble(int width)
+        {
+            for (int layer = 0; layer < tilesets_tiles.Length; layer++)
+                AssembleWords(layer);
+            AssembleGraphics();
+            for (int layer = 0; layer < tilesets_tiles.Length; layer++)
+                RedrawTilesets(layer);
+        }
+
+        private void AssembleWords(int layer)
+        {
+            if (layer >= tilesets_tiles.Length)
+                return;
+            DrawTileset(tilesets_tiles[layer], tilesets_index[layer]);
+            int offset;
+            if (layer == 0)
+                offset = Bits.GetInt24(rom, tilesetPack.TilesetL1 * 0x3 + 0xD0000) - 0xC00000;
+            else
+                offset = Bits.GetInt24(rom, tilesetPack.TilesetL2 * 0x3 + 0xD00D8) - 0xC00000;
+            Model.Compress(tilesets_index[layer], rom, true, offset, offset + Comp.BlockSize(rom, offset), tilesets_index[layer].Length, "tileset L" + (layer + 1));
+        }
+
+        private void AssembleGraphics()
+        {
             // The blocks lie back to back from 0x1000 on, each as long as it decompresses to,
             // the way the ctor copied them.
             int gtr_ptr = 0x1000;
@@ -260,23 +282,11 @@ namespace MAPJESTER
             {
                 if (index == 0xFFFE)
                     continue;
-                offset = Bits.GetInt24(rom, (index & 0x1FFF) * 0x3 + 0xD02D0) - 0xC00000;
+                int offset = Bits.GetInt24(rom, (index & 0x1FFF) * 0x3 + 0xD02D0) - 0xC00000;
                 int length = Comp.DecompressSD3_GRAPHICS(rom, index).Length;
                 Model.Compress(Bits.GetBytes(graphics, gtr_ptr, length), rom, true, offset, offset + Comp.BlockSize(rom, offset), length, "graphics block " + index.ToString("X4"));
                 gtr_ptr += length;
             }
-
-            if (layer < tilesets_tiles.Length)
-                RedrawTilesets(layer);
-        }
-
-        /// <summary>
-        /// Assemble(width, layer) for L1 and L2.
-        /// </summary>
-        public void Assemble(int width)
-        {
-            for (int layer = 0; layer < tilesets_tiles.Length; layer++)
-                Assemble(width, layer);
         }
 
         public int GetTileNum(int layer, int x, int y)
