@@ -47,6 +47,13 @@ namespace MAPJESTER
 		/// </summary>
 		public void OpenMRUFile(string fileName)
 		{
+			// The Locations editor works on the open ROM's objects: it closes first (asking to save).
+			if (locations != null && !locations.IsDisposed)
+			{
+				locations.Close();
+				if (!locations.IsDisposed)
+					return;
+			}
 			if (Model.HexEditor != null)
 				Model.HexEditor.Dispose();
 			Model.ClearModel();
