@@ -462,7 +462,7 @@ namespace MAPJESTER {
 		public static string GetFileNameWithoutPath() {
 			try {
 				// Returns null when fileName is null, because the exception is caught.
-				return fileName.Substring((fileName.LastIndexOf('\\') + 1));
+				return fileName.Substring((fileName.LastIndexOfAny(new char[] { '\\', '/' }) + 1));
 			} catch {
 				return null;
 			}

@@ -114,29 +114,44 @@ namespace MapJester.Tests
 		}
 
 		[Fact]
-		public void HeaderIsStrippedOnReadAndPutBackOnSave()
+		public void HeaderIsStrippedOnReadAndPutBackOnEachSaveAndTheBackupsGoToTheBackupFolder()
 		{
 			byte[] file = new byte[0x200 + 0x100000];
 			for (int i = 0; i < 0x200; i++)
 				file[i] = 0xAB;
 			Image("HEADERED").CopyTo(file, 0x200);
 			string path = Write(file);
-			using (MainWindow window = new MainWindow())
+			string backups = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "/";
+			Directory.CreateDirectory(backups);
+			MAPJESTER.Properties.Settings settings = MAPJESTER.Properties.Settings.Default;
+			settings.BackupROMDirectory = backups;
+			settings.CreateBackupROM = settings.CreateBackupROMSave = true;
+			try
 			{
-				window.OpenMRUFile(path);
-				Assert.True(Model.HeaderPresent());
-				Assert.Equal(0x100000, Model.ROM.Length);
-				Assert.Equal(0x56, Model.ROM[0x1234]);
-				Assert.Equal("HEADERED", Model.GetRomName().Trim());
+				using (MainWindow window = new MainWindow())
+				{
+					Assert.Empty(Dialogs.Answer(() => window.OpenMRUFile(path)));
+					Assert.True(Model.HeaderPresent());
+					Assert.Equal(0x100000, Model.ROM.Length);
+					Assert.Equal(0x56, Model.ROM[0x1234]);
+					Assert.Equal("HEADERED", Model.GetRomName().Trim());
 
-				Assert.True(Model.WriteRom());
-				byte[] saved = File.ReadAllBytes(path);
-				Assert.Equal(file.Length, saved.Length);
-				Assert.Equal(0xAB, saved[0x1FF]);
-				Assert.Equal(0x56, saved[0x200 + 0x1234]);
-				// After the save the image is headerless again, so offsets stay image offsets.
-				Assert.Equal(0x100000, Model.ROM.Length);
-				Assert.Equal(0x56, Model.ROM[0x1234]);
+					Assert.Empty(Dialogs.Answer(() => { Model.WriteRom(); Model.WriteRom(); }));
+					Assert.Equal(file, File.ReadAllBytes(Directory.GetFiles(backups, Path.GetFileName(path) + " (open @ *).bak").Single()));
+					byte[] saved = File.ReadAllBytes(path);
+					Assert.Equal(file.Length, saved.Length);
+					Assert.Equal(saved, File.ReadAllBytes(Directory.GetFiles(backups, Path.GetFileName(path) + " (save @ *).bak").First()));
+					Assert.Equal(0xAB, saved[0x1FF]);
+					Assert.Equal(0x56, saved[0x200 + 0x1234]);
+					// After the save the image is headerless again, so offsets stay image offsets.
+					Assert.Equal(0x100000, Model.ROM.Length);
+					Assert.Equal(0x56, Model.ROM[0x1234]);
+				}
+			}
+			finally
+			{
+				settings.CreateBackupROM = settings.CreateBackupROMSave = false;
+				settings.BackupROMDirectory = "";
 			}
 		}
 
