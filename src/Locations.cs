@@ -200,7 +200,7 @@ namespace MAPJESTER
             int pointer = ((index * 10) + 0xB73DC); //Get Location Tilemap Pack pointer offset
             location.TilemapPackPointer = Bits.GetShort(Model.ROM, pointer);
             // The 16-bit pointer is relative to 0xB0000.
-            tilemapPack = new TilemapPack((location.TilemapPackPointer + 0xB0000));
+            tilemapPack = ReloadTilemapPack(location.TilemapPackPointer + 0xB0000);
             // fullUpdate stays set even when the refresh below is skipped because a location load
             // is in progress.
             fullUpdate = true;
@@ -304,7 +304,7 @@ namespace MAPJESTER
             // The NPC map pointer is read from header byte 8 and is relative to 0xC0000.
             int pointer = ((index * 10) + 0xB73DC + 8); //Get Location NPC Map
             location.NPCMapIndex = Bits.GetShort(Model.ROM, pointer);
-            location.NPCMap = new NPCMap(location.NPCMapIndex + 0xC0000);
+            location.NPCMap = ReloadNPCMap(location.NPCMapIndex + 0xC0000);
             InitializeNPCMap();
             picture.Invalidate();
         }
@@ -340,7 +340,45 @@ namespace MAPJESTER
 
             ExitPack = null; // read again from the ROM by InitializeExitPack
             location = new Location(index);
+            ReloadTilemapPack(location.TilemapPackPointer + 0xB0000);
+            ReloadNPCMap(location.NPCMapIndex + 0xC0000);
             locationNum_ValueChanged(null, null);
+        }
+
+        /// <summary>
+        /// Reads the tilemap pack at offset afresh (see Replace).
+        /// </summary>
+        private static TilemapPack ReloadTilemapPack(int offset)
+        {
+            return Replace(Model.TilemapPacks, Model.GetTilemapPack(offset), new TilemapPack(offset), loc => loc.TilemapPack, (loc, pack) => loc.TilemapPack = pack);
+        }
+
+        /// <summary>
+        /// Reads the NPC map at offset afresh (see Replace).
+        /// </summary>
+        private static NPCMap ReloadNPCMap(int offset)
+        {
+            return Replace(Model.NPCMaps, Model.GetNPCMap(offset), new NPCMap(offset), loc => loc.NPCMap, (loc, map) => loc.NPCMap = map);
+        }
+
+        /// <summary>
+        /// Puts fresh in old's place in Model's list and in every location that shares old, so a
+        /// reset lasts and is saved. An old of null is in neither.
+        /// </summary>
+        private static T Replace<T>(List<T> list, T old, T fresh, Func<Location, T> get, Action<Location, T> set) where T : class
+        {
+            if (old != null)
+            {
+                list[list.IndexOf(old)] = fresh;
+                foreach (Location loc in Model.Locations)
+                {
+                    if (get(loc) == old)
+                    {
+                        set(loc, fresh);
+                    }
+                }
+            }
+            return fresh;
         }
 
         private void hexEditor_Click(object sender, EventArgs e)
@@ -381,6 +419,7 @@ namespace MAPJESTER
                     Model.TilesetPacks = null;
                     Model.GraphicsPacks = null;
                     Model.Destinations = null;
+                    Model.NPCMaps = null;
                 }
                 else if (answer == DialogResult.Cancel)
                 {

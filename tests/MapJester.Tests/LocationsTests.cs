@@ -136,6 +136,12 @@ namespace MapJester.Tests
 				for (int i = 0xFFDC; i < 0xFFE0; i++)
 					saved[i] = rom[i]; // the checksum words Save writes
 				Assert.Equal(rom, saved);
+				// The NPC map read afresh shows the ROM's values again.
+				form = new Locations();
+				form.Show();
+				AssertShows(form, 0);
+				Assert.Equal(5, Value(form, "npcX0"));
+				form.Close();
 			}
 		}
 
@@ -145,19 +151,37 @@ namespace MapJester.Tests
 			Locations form = Open(out string path);
 			Set(form, "locationNum", 1);
 			CheckBox monster = Private.Field<CheckBox>(form, "npcMonster");
+			Action<string> reset = name => Dialogs.Answer(Private.Field<ToolStripMenuItem>(form, name).PerformClick, DialogResult.Yes);
+			Set(form, "tilemapWidth", 6);
 			monster.Checked = false;
 			Assert.False(Model.Locations[1].NPCMap.Monster);
 			Assert.Equal("Sprite", Private.Field<Label>(form, "labelNpcType").Text);
-			Dialogs.Answer(Private.Field<ToolStripMenuItem>(form, "resetNPCMapToolStripMenuItem").PerformClick, DialogResult.Yes);
+			reset("resetNPCMapToolStripMenuItem");
 			Assert.True(Model.Locations[1].NPCMap.Monster);
 			Assert.True(monster.Checked);
+			// A reset puts the fresh object in Model's list, so rebuilding the location keeps it.
+			reset("resetTilemapPackToolStripMenuItem");
+			reset("resetLocationDataToolStripMenuItem");
+			AssertShows(form, 1);
+
+			// Reset all components brings back the tilemap pack and the NPC map too.
+			Set(form, "tilemapWidth", 6);
+			monster.Checked = false;
+			reset("resetAllComponentsToolStripMenuItem");
+			Set(form, "locationNum", 0);
+			Set(form, "locationNum", 1);
+			AssertShows(form, 1);
 
 			// Location 1 uses tileset pack 0, whose graphics pack pointer is read again.
 			Model.TilesetPacks[0].GraphicsPack_pointer = 0x1234;
 			Dialogs.Answer(Private.Field<ToolStripMenuItem>(form, "resetGraphicsPackToolStripMenuItem").PerformClick, DialogResult.Yes);
 			Assert.Equal(TestRom.GraphicsPack - 0xC0000, Model.TilesetPacks[0].GraphicsPack_pointer);
 			Assert.Same(Model.GraphicsPacks[0], Property(form, "graphicsPack"));
-			Dialogs.Answer(form.Close, DialogResult.No);
+			Dialogs.Answer(form.Close, DialogResult.Yes);
+			Model.WriteRom();
+			byte[] saved = File.ReadAllBytes(path);
+			Assert.Equal(TestRom.Width1, saved[TestRom.TilemapPack1 + 6]);
+			Assert.Equal(TestRom.Monster1, Bits.GetBytes(saved, TestRom.NPCMap1, TestRom.Monster1.Length));
 		}
 
 		[Fact]
@@ -177,13 +201,13 @@ namespace MapJester.Tests
 
 			Dialogs.Answer(arrays.PerformClick, DialogResult.OK);
 			Dialogs.Answer(graphicSets.PerformClick, DialogResult.OK);
-			string exported = Directory.GetDirectories(dir, "* - Arrays", SearchOption.AllDirectories).Single();
+			string exported = Path.Combine(dir, Path.GetFileName(path) + " - Arrays");
 			Assert.Equal(Comp.DecompressSD3_TILESETS(Model.ROM, TestRom.L2Tileset), File.ReadAllBytes(exported + "/Tile Sets/tileset.CD8C00.bin"));
 			Assert.Equal(Comp.DecompressSD3_SOLIDITY(Model.ROM, TestRom.L1Solidity), File.ReadAllBytes(exported + "/Solidity Sets/soliditySet.0C2000.bin"));
 			Assert.Equal(Comp.DecompressSD3_TILEMAPS(Model.ROM, TestRom.L1Tilemap1), File.ReadAllBytes(exported + "/Tile Maps/tilemap.DE0800.bin"));
 			byte[] graphics = Comp.DecompressSD3_GRAPHICS(Model.ROM, 1);
 			Assert.Equal(graphics, File.ReadAllBytes(exported + "/Graphic Sets/graphicSet.CD9200.bin"));
-			exported = Directory.GetDirectories(dir, "* - Graphic Sets", SearchOption.AllDirectories).Single();
+			exported = Path.Combine(dir, Path.GetFileName(path) + " - Graphic Sets");
 			Assert.Equal(graphics, File.ReadAllBytes(exported + "/graphicSet.CD9200.bin"));
 			form.Close();
 		}
