@@ -15,6 +15,7 @@ namespace MAPJESTER
         private TilemapType type;
         private BackgroundWorker bgw; //BackgroundWorker to return status messages to the form
         private int bgw_progress = 0;
+        private int[] offsets; //where the L1 and L2 maps were read from, and are written back to
 
         /// <summary>
         /// Width and Height are in tiles. At 16 pixels per tile they give the 1024 x 1024 size of
@@ -77,6 +78,7 @@ namespace MAPJESTER
             TilemapPack tilemapPack = location.TilemapPack;
             Mask_width = tilemapPack.MapWidth;
             Mask_height = tilemapPack.MapHeight;
+            offsets = new int[] { tilemapPack.L1_offset - 0xC00000, tilemapPack.L2_offset - 0xC00000 };
 
             //get the sections map from the ROM
             int ff = tilemapPack.L1_offset - 0xC00000;
@@ -118,8 +120,6 @@ namespace MAPJESTER
         /// </summary>
         public override void Assemble()
         {
-            TilemapPack tilemapPack = location.TilemapPack;
-            int[] offsets = new int[] { tilemapPack.L1_offset - 0xC00000, tilemapPack.L2_offset - 0xC00000 };
             for (int layer = 0; layer < 2; layer++)
             {
                 if (tilemaps_Tiles[layer] == null) { continue; }
@@ -902,6 +902,7 @@ namespace MAPJESTER
             TilemapPack tilemapPack = location.TilemapPack;
             Mask_width = tilemapPack.MapWidth;
             Mask_height = tilemapPack.MapHeight;
+            offsets = new int[] { tilemapPack.L1_offset - 0xC00000, tilemapPack.L2_offset - 0xC00000 };
 
             //get the sections map from the ROM
             int ff = tilemapPack.L1_offset - 0xC00000;

@@ -150,6 +150,8 @@ namespace MAPJESTER
 			{
 				tileset.RedrawTilesets();
 			}
+			// The old map's edits are assembled first, since the new map is read from the ROM.
+			tilemap?.Assemble();
 			tilemap = new LocationTilemap(location, tileset, CreateNewLocation);
 
 			LoadPaletteEditor();

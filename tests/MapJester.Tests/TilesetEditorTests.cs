@@ -64,6 +64,9 @@ namespace MapJester.Tests
 			State.Instance.Draw = true;
 			Private.Invoke(tilemapEditor, "picture_MouseDown", tilemapEditor.Picture, Private.Mouse(6 * 16 + 3, 3));
 			State.Instance.Draw = false;
+			// Moving away and back rebuilds the map from the ROM, the drawn tile assembled first.
+			Private.Field<NumericUpDown>(form, "locationNum").Value = 1;
+			Private.Field<NumericUpDown>(form, "locationNum").Value = 0;
 			Assert.Equal(5, ((LocationTilemap)Private.Field(form, "tilemap")).GetTileNum(0, 6 * 16, 0));
 
 			// Tile 2 is at (2,0) of the map; its subtile 3 becomes graphic 0 (0x80), palette 5, inverted.
