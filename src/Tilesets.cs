@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using System.IO.Ports;
 using System.Drawing;
@@ -270,7 +271,9 @@ namespace MAPJESTER
                 offset = Bits.GetInt24(rom, tilesetPack.TilesetL1 * 0x3 + 0xD0000) - 0xC00000;
             else
                 offset = Bits.GetInt24(rom, tilesetPack.TilesetL2 * 0x3 + 0xD00D8) - 0xC00000;
-            Model.Compress(tilesets_index[layer], rom, true, offset, offset + Comp.BlockSize(rom, offset), tilesets_index[layer].Length, "tileset L" + (layer + 1));
+            // As with the tilemaps, a layer is written only when its words differ from the block's.
+            if (!tilesets_index[layer].SequenceEqual(Comp.DecompressSD3_TILESETS(rom, offset)))
+                Model.Compress(tilesets_index[layer], rom, true, offset, offset + Comp.BlockSize(rom, offset), tilesets_index[layer].Length, "tileset L" + (layer + 1));
         }
 
         private void AssembleGraphics()
@@ -283,8 +286,11 @@ namespace MAPJESTER
                 if (index == 0xFFFE)
                     continue;
                 int offset = Bits.GetInt24(rom, (index & 0x1FFF) * 0x3 + 0xD02D0) - 0xC00000;
-                int length = Comp.DecompressSD3_GRAPHICS(rom, index).Length;
-                Model.Compress(Bits.GetBytes(graphics, gtr_ptr, length), rom, true, offset, offset + Comp.BlockSize(rom, offset), length, "graphics block " + index.ToString("X4"));
+                byte[] stored = Comp.DecompressSD3_GRAPHICS(rom, index);
+                int length = stored.Length;
+                byte[] block = Bits.GetBytes(graphics, gtr_ptr, length);
+                if (!block.SequenceEqual(stored))
+                    Model.Compress(block, rom, true, offset, offset + Comp.BlockSize(rom, offset), length, "graphics block " + index.ToString("X4"));
                 gtr_ptr += length;
             }
         }

@@ -97,6 +97,43 @@ namespace MapJester.Tests
 		}
 
 		[Fact]
+		public void YesAfterAMapEditLeavesTheTilesetBlocksSoALaterTileEditStillFits()
+		{
+			string path = TestRom.Open();
+			Locations form = new Locations();
+			form.Show();
+			TilemapEditor tilemapEditor = (TilemapEditor)Private.Field(form, "tilemapEditor");
+			State.Instance.Draw = true;
+			Private.Invoke(tilemapEditor, "picture_MouseDown", tilemapEditor.Picture, Private.Mouse(3 * 16 + 3, 4 * 16 + 3));
+			State.Instance.Draw = false;
+			Dialogs.Answer(form.Close, DialogResult.Yes);
+			byte[] rom = TestRom.Build();
+			foreach (int block in new[] { TestRom.L1Tileset, TestRom.L2Tileset, TestRom.Graphics0, TestRom.Graphics1 })
+				Assert.Equal(Bits.GetBytes(rom, block, 0x900), Bits.GetBytes(Model.ROM, block, 0x900));
+			Model.WriteRom();
+
+			// After reopening, L1 tile 1's subtile 3 takes graphic 130, palette 6, priority, mirror and invert.
+			using (MainWindow window = new MainWindow())
+				window.OpenMRUFile(path);
+			form = new Locations();
+			form.Show();
+			TilesetEditor tilesetEditor = (TilesetEditor)Private.Field(form, "tilesetEditor");
+			Private.Invoke(tilesetEditor, "picture_MouseDoubleClick", null, Private.Mouse(16 + 3, 3));
+			TileEditor tileEditor = tilesetEditor.TileEditor;
+			Private.Invoke(tileEditor, "picture_MouseClick", null, Private.Mouse(100, 100));
+			((NumericUpDown)Private.Field(tileEditor, "graphic")).Value = 130;
+			((NumericUpDown)Private.Field(tileEditor, "palette")).Value = 6;
+			foreach (string box in new[] { "priority", "mirror", "invert" })
+				((CheckBox)Private.Field(tileEditor, box)).Checked = true;
+			Assert.Single(Dialogs.Answer(form.Close, DialogResult.Yes, DialogResult.OK));
+			Model.WriteRom();
+			using (MainWindow window = new MainWindow())
+				window.OpenMRUFile(path);
+			Subtile saved = new Tileset(Model.Locations[0], Model.PaletteSets[TestRom.PaletteSet0]).Tilesets_tiles[0][1].Subtiles[3];
+			Assert.True(saved.Index == 130 && saved.Palette == 6 && saved.Priority1 && saved.Mirror && saved.Invert);
+		}
+
+		[Fact]
 		public void AssembleWritesTheGraphicsEditedInPlaceBack()
 		{
 			using (Open())
