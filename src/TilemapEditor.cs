@@ -215,7 +215,7 @@ namespace MAPJESTER
 				overlay.DrawNPCs(e.Graphics, location.NPCMap);
 			if (owner != null && owner.ExitPack != null)
 				overlay.DrawExits(e.Graphics, owner.ExitPack);
-			if (location.TilemapPack.CurrentTilemod != null)
+			if (location.TilemapPack?.CurrentTilemod != null)
 				overlay.DrawTilemod(e.Graphics, location.TilemapPack.CurrentTilemod);
 			if (state.Select && !selection.IsEmpty)
 			{

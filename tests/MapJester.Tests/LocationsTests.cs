@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -182,6 +183,28 @@ namespace MapJester.Tests
 			byte[] saved = File.ReadAllBytes(path);
 			Assert.Equal(TestRom.Width1, saved[TestRom.TilemapPack1 + 6]);
 			Assert.Equal(TestRom.Monster1, Bits.GetBytes(saved, TestRom.NPCMap1, TestRom.Monster1.Length));
+		}
+
+		[Fact]
+		public void APackPointerWhereNoPackStartsIsPutBackAndTheMapStillDraws()
+		{
+			Locations form = Open(out string path);
+			Set(form, "locationNum", 1);
+			Set(form, "spriteColorSwitch", 9);
+			// The map is repainted while the message is up, the pack still null.
+			Private.Field<ToolStripButton>(form, "openTilemap").PerformClick();
+			PictureBox picture = Private.Field<PictureBox>(form, "picture");
+			picture.Invalidate();
+			List<string> shown = Dialogs.Answer(() => Set(form, "tilemapPackPTR", TestRom.TilemapPack1 - 0xB0000 + 1), DialogResult.OK);
+			Assert.Contains("Couldn't change tilemap pack pointer", shown.Single());
+			Assert.Equal(TestRom.TilemapPack1 - 0xB0000, Value(form, "tilemapPackPTR"));
+			bool painted = false;
+			picture.Paint += delegate { painted = true; };
+			picture.Refresh();
+			Assert.True(painted);
+			Dialogs.Answer(form.Close, DialogResult.Yes);
+			Model.WriteRom();
+			Assert.Equal(9, File.ReadAllBytes(path)[0xB73DC + 10 + 4]);
 		}
 
 		[Fact]
