@@ -596,6 +596,7 @@ namespace MAPJESTER
                     if (prioritySets[tilesetPack.PrioritySet].ColorMathL2) { DoColorMathOnSingleTile(tileColorMath, x, y); }
                     CopySingleTileToArray(pixels, tileColorMath, this.Width_p, x, y);
                     tileColorMath = new int[tileColorMath.Length];
+                    tile = new int[tile.Length];
                 }
                 //L1, pri 0
                 if (prioritySets[tilesetPack.PrioritySet].MainscreenL1 && state.Layer1)
@@ -604,6 +605,7 @@ namespace MAPJESTER
                     if (prioritySets[tilesetPack.PrioritySet].ColorMathL1) { DoColorMathOnSingleTile(tileColorMath, x, y); }
                     CopySingleTileToArray(pixels, tileColorMath, this.Width_p, x, y);
                     tileColorMath = new int[tileColorMath.Length];
+                    tile = new int[tile.Length];
                 }
 
                 //L2, pri1
@@ -613,6 +615,7 @@ namespace MAPJESTER
                     if (prioritySets[tilesetPack.PrioritySet].ColorMathL2) { DoColorMathOnSingleTile(tileColorMath, x, y); }
                     CopySingleTileToArray(pixels, tileColorMath, this.Width_p, x, y);
                     tileColorMath = new int[tileColorMath.Length];
+                    tile = new int[tile.Length];
                 }
 
                 //L1, pri1
@@ -622,6 +625,7 @@ namespace MAPJESTER
                     if (prioritySets[tilesetPack.PrioritySet].ColorMathL1) { DoColorMathOnSingleTile(tileColorMath, x, y); }
                     CopySingleTileToArray(pixels, tileColorMath, this.Width_p, x, y);
                     tileColorMath = new int[tileColorMath.Length];
+                    tile = new int[tile.Length];
                 }
             }
             else //no subscreen - draw everything to avoid gaps

@@ -229,6 +229,7 @@ namespace MAPJESTER
 
 		private void picture_MouseDown(object sender, MouseEventArgs e)
 		{
+			Focus(); // nothing on the map takes the focus, so Ctrl+C and Ctrl+V would go elsewhere
 			if (e.Button != MouseButtons.Left) { return; }
 			if (e.X < 0 || e.Y < 0 || e.X >= mapWidth * 16 || e.Y >= mapHeight * 16) { return; }
 			mouse = new Point(e.X / 16, e.Y / 16);

@@ -61,14 +61,42 @@ namespace MapJester.Tests
 		}
 
 		[Fact]
-		public void ADrawClickPutsTheTilesetEditorsSelectedTile()
+		public void ADrawClickPutsTheTilesetEditorsSelectedTileDrawnAsTheFullDrawDoes()
 		{
 			State.Instance.Draw = true;
-			tilesetEditor.SelectedTile = 9;
-			Click(2 * 16 + 5, 1 * 16 + 3);
+			tilesetEditor.SelectedTile = 2;
+			Click(5 * 16 + 5, 2 * 16 + 3);
 
-			Assert.Equal(9, tilemap.GetTileNum(0, 2 * 16, 1 * 16));
+			Assert.Equal(2, tilemap.GetTileNum(0, 5 * 16, 2 * 16));
 			Assert.True(editor.Modified);
+			// Location 0 has colour math on L1: the edited tile is blended once, as in a new map.
+			tilemap.Assemble();
+			int[] full = Reread().Pixels;
+			for (int y = 2 * 16; y < 3 * 16; y++)
+				for (int x = 5 * 16; x < 6 * 16; x++)
+					Assert.Equal(full[y * 1024 + x], tilemap.Pixels[y * 1024 + x]);
+		}
+
+		[Fact]
+		public void AClickOnTheMapTakesTheKeysSoCtrlCAndCtrlVCopyAndPaste()
+		{
+			using (Form other = new Form())
+			{
+				editor.Show();
+				other.Show();
+				other.Focus();
+				State.Instance.Select = true;
+				Click(3, 3);
+				Private.Invoke(editor, "picture_MouseMove", editor.Picture, Private.Mouse(16 + 3, 16 + 3));
+				State.Instance.Select = false;
+				Assert.True(editor.Focused);
+				Private.Invoke(editor, "TilemapEditor_KeyDown", editor, new KeyEventArgs(Keys.Control | Keys.C));
+				Private.Invoke(editor, "picture_MouseMove", editor.Picture, new MouseEventArgs(MouseButtons.None, 0, 4 * 16 + 3, 4 * 16 + 3, 0));
+				Private.Invoke(editor, "TilemapEditor_KeyDown", editor, new KeyEventArgs(Keys.Control | Keys.V));
+				for (int y = 0; y < 2; y++)
+					for (int x = 0; x < 2; x++)
+						Assert.Equal(tilemap.GetTileNum(0, x * 16, y * 16), tilemap.GetTileNum(0, (4 + x) * 16, (4 + y) * 16));
+			}
 		}
 
 		[Fact]
