@@ -121,10 +121,20 @@ namespace MAPJESTER
 		/// </summary>
 		public static byte[] Compress(byte[] data)
 		{
-			List<byte> output = new List<byte>();
-			output.Add((byte)data.Length);
-			output.Add((byte)(data.Length >> 8));
-			List<byte> literals = new List<byte>();
+			return Compress(data, 0);
+		}
+
+		/// <summary>
+		/// Compresses data as above, into a block of exactly size bytes where that is more than
+		/// it needs: the first copies give their bytes, one at a time, to the bytes as they are
+		/// before them, and those bytes are stored in more, shorter runs. The block takes at most
+		/// two bytes for each byte of data, plus its length; a size it can't reach or can't fit
+		/// in gives the largest or the shortest block.
+		/// </summary>
+		public static byte[] Compress(byte[] data, int size)
+		{
+			// Each copy: where it starts in data, its length and how far back it reads.
+			List<int[]> copies = new List<int[]>();
 			int i = 0;
 			while (i < data.Length)
 			{
@@ -142,29 +152,60 @@ namespace MAPJESTER
 				}
 				if (bestLength >= 3)
 				{
-					Flush(output, literals);
-					output.Add((byte)(0x80 | (bestLength - 3)));
-					output.Add((byte)(bestDistance - 1));
+					copies.Add(new int[] { i, bestLength, bestDistance });
 					i += bestLength;
 				}
 				else
+					i++;
+			}
+			// The largest block: two bytes for each copy and for each byte as it is.
+			int largest = 2 + 2 * data.Length;
+			foreach (int[] copy in copies)
+				largest -= 2 * copy[1] - 2;
+			// The first copy always follows bytes as they are, so the bytes it gives join their
+			// run and the shortest block stays within the size.
+			while (largest < size && copies.Count > 0)
+			{
+				int[] first = copies[0];
+				if (first[1] == 3)
 				{
-					literals.Add(data[i++]);
-					if (literals.Count == 128)
-						Flush(output, literals);
+					copies.RemoveAt(0);
+					largest += 4;
+				}
+				else
+				{
+					first[0]++;
+					first[1]--;
+					largest += 2;
 				}
 			}
-			Flush(output, literals);
+			// What the runs of bytes as they are may still save below the largest block.
+			int spare = largest - size;
+			List<byte> output = new List<byte>();
+			output.Add((byte)data.Length);
+			output.Add((byte)(data.Length >> 8));
+			i = 0;
+			for (int c = 0; c <= copies.Count; c++)
+			{
+				int literals = (c < copies.Count ? copies[c][0] : data.Length) - i;
+				int runs = Math.Max((literals + 127) / 128, literals - Math.Max(spare, 0));
+				spare -= literals - runs;
+				for (; runs > 0; runs--)
+				{
+					int run = Math.Min(128, literals - (runs - 1));
+					output.Add((byte)(run - 1));
+					for (int j = 0; j < run; j++)
+						output.Add(data[i++]);
+					literals -= run;
+				}
+				if (c < copies.Count)
+				{
+					output.Add((byte)(0x80 | (copies[c][1] - 3)));
+					output.Add((byte)(copies[c][2] - 1));
+					i += copies[c][1];
+				}
+			}
 			return output.ToArray();
-		}
-
-		private static void Flush(List<byte> output, List<byte> literals)
-		{
-			if (literals.Count == 0)
-				return;
-			output.Add((byte)(literals.Count - 1));
-			output.AddRange(literals);
-			literals.Clear();
 		}
 
 		#endregion

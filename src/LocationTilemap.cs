@@ -116,7 +116,8 @@ namespace MAPJESTER
         /// word takes the tile's Index, Mirror and Invert and keeps the other bits of its word.
         /// Edits go into the layer as stored in the ROM, so the tiles a tilemod put on the map
         /// (State.TileMods) are not written with them. A layer without edits is left as it is,
-        /// and a layer whose edits do not fit its old block is kept for the next try.
+        /// and a layer whose edits do not fit its block is not written: the message says so, and
+        /// the map that is next built from the ROM no longer holds those edits.
         /// </summary>
         public override void Assemble()
         {

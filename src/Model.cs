@@ -96,9 +96,6 @@ namespace MAPJESTER {
 		private static TilesetPack[] tilesetPacks;
 		private static List<TilemapPack> tilemapPacks;
 		private static Destination[] destinations;
-		// The end of each compressed block's space as first written since the ROM was read: a block
-		// rewritten smaller keeps the room it had.
-		private static Dictionary<int, int> blockEnds = new Dictionary<int, int>();
 
 		public static byte[] WMGraphicSet {
 			get {
@@ -686,20 +683,15 @@ namespace MAPJESTER {
 		}
 		/// <summary>
 		/// Compresses the first maxSize bytes of array into a block. When edit, the block is
-		/// written into dest at offsetStart if it ends by offsetEnd (or by the end of the space the
-		/// block had when first written); if not, nothing is written and a message names label.
-		/// Returns the block's size.
+		/// written into dest at offsetStart if it ends by offsetEnd, filling the space up to
+		/// offsetEnd, so the next write has the same room; if not, nothing is written and a message
+		/// names label. Returns the block's size.
 		/// </summary>
 		public static int Compress(byte[] array, byte[] dest, bool edit, int offsetStart, int offsetEnd, int maxSize, string label) {
 			byte[] data = new byte[maxSize];
 			Buffer.BlockCopy(array, 0, data, 0, maxSize);
-			byte[] block = Comp.Compress(data);
+			byte[] block = Comp.Compress(data, offsetEnd - offsetStart);
 			if(edit) {
-				if(blockEnds.TryGetValue(offsetStart, out int end) && end > offsetEnd) {
-					offsetEnd = end;
-				} else {
-					blockEnds[offsetStart] = offsetEnd;
-				}
 				if(offsetStart + block.Length <= offsetEnd) {
 					block.CopyTo(dest, offsetStart);
 				} else {
@@ -728,7 +720,6 @@ namespace MAPJESTER {
 			graphicsPacks = null;
 			tilesetPacks = null;
 			tilemapPacks = null;
-			blockEnds.Clear();
 		}
 		#endregion
 	}

@@ -155,6 +155,22 @@ namespace MapJester.Tests
 			Assert.True(block.Length < 760);
 			// Noise compresses to no more than its bytes as literal commands.
 			Assert.True(Comp.Compress(noise).Length <= 2 + 700 + 6);
+
+			// A larger room is filled exactly, up to two bytes a byte: copies give up their bytes
+			// down to the last three, and runs of more than 128 bytes are split.
+			byte[] mixed = new byte[400];
+			for (int i = 0; i < mixed.Length; i++)
+				mixed[i] = i < 150 ? noise[i] : i < 250 ? (byte)(i % 3) : i < 280 ? (byte)0 : noise[i];
+			foreach (byte[] test in new[] { new byte[64], mixed })
+			{
+				int smallest = Comp.Compress(test).Length;
+				for (int room = smallest; room <= 2 + 2 * test.Length + 2; room++)
+				{
+					block = Comp.Compress(test, room);
+					Assert.Equal(Math.Min(room, 2 + 2 * test.Length), block.Length);
+					Assert.Equal(test, Comp.DecompressSD3_TILESETS(block, 0));
+				}
+			}
 		}
 
 		[Fact]

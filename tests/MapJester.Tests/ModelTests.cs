@@ -107,6 +107,9 @@ namespace MapJester.Tests
 			int start = 0x2F0000;
 			Model.Compress(noise, Model.ROM, true, start, start + 80, noise.Length, "test block");
 			Model.Compress(new byte[64], Model.ROM, true, start, start + Comp.BlockSize(Model.ROM, start), 64, "test block");
+			// The block fills its room, so it is there again when the file is opened anew.
+			Assert.Equal(80, Comp.BlockSize(Model.ROM, start));
+			Assert.Equal(new byte[64], Comp.DecompressSD3_TILESETS(Model.ROM, start));
 			// An undo puts the noise back: it must fit the room the block had, not just the smaller block.
 			List<string> shown = Dialogs.Answer(() => Model.Compress(noise, Model.ROM, true, start, start + Comp.BlockSize(Model.ROM, start), 64, "test block"), DialogResult.OK);
 			Assert.Empty(shown);
