@@ -342,6 +342,7 @@ namespace MAPJESTER
             location = new Location(index);
             ReloadTilemapPack(location.TilemapPackPointer + 0xB0000);
             ReloadNPCMap(location.NPCMapIndex + 0xC0000);
+            tilemap = null; // drops the map's edits not yet written, so the map is read from the ROM
             locationNum_ValueChanged(null, null);
         }
 

@@ -172,6 +172,12 @@ namespace MapJester.Tests
 			Set(form, "locationNum", 0);
 			Set(form, "locationNum", 1);
 			AssertShows(form, 1);
+			// It drops a drawn tile rather than writing it into the ROM.
+			byte[] block = Bits.GetBytes(Model.ROM, TestRom.L1Tilemap1, 64);
+			((LocationTilemap)Private.Field(form, "tilemap")).SetTileNum(1, 0, 4 * 16, 3 * 16);
+			reset("resetAllComponentsToolStripMenuItem");
+			Assert.Equal(4, ((LocationTilemap)Private.Field(form, "tilemap")).GetTileNum(0, 4 * 16, 3 * 16));
+			Assert.Equal(block, Bits.GetBytes(Model.ROM, TestRom.L1Tilemap1, 64));
 
 			// Location 1 uses tileset pack 0, whose graphics pack pointer is read again.
 			Model.TilesetPacks[0].GraphicsPack_pointer = 0x1234;
