@@ -600,7 +600,7 @@ namespace MAPJESTER
                     tile = new int[tile.Length];
                 }
                 //L1, pri 0
-                if (prioritySets[tilesetPack.PrioritySet].MainscreenL1 && state.Layer1)
+                if (prioritySets[tilesetPack.PrioritySet].MainscreenL1 && state.Layer1 && !location.DisableL1)
                 {
                     tileColorMath = GetTilePixels(L1Priority0, x, y);
                     if (prioritySets[tilesetPack.PrioritySet].ColorMathL1) { DoColorMathOnSingleTile(tileColorMath, x, y); }
@@ -620,7 +620,7 @@ namespace MAPJESTER
                 }
 
                 //L1, pri1
-                if (prioritySets[tilesetPack.PrioritySet].MainscreenL1 && state.Layer1 && state.Priority1)
+                if (prioritySets[tilesetPack.PrioritySet].MainscreenL1 && state.Layer1 && state.Priority1 && !location.DisableL1)
                 {
                     tileColorMath = GetTilePixels(L1Priority1, x, y);
                     if (prioritySets[tilesetPack.PrioritySet].ColorMathL1) { DoColorMathOnSingleTile(tileColorMath, x, y); }
@@ -632,9 +632,9 @@ namespace MAPJESTER
             else //no subscreen - draw everything to avoid gaps
             {
                 if (prioritySets[tilesetPack.PrioritySet].MainscreenL2 && state.Layer2) { CopySingleTileToArray(pixels, GetTilePixels(L2Priority0, x, y), this.Width_p, x, y); }
-                if (prioritySets[tilesetPack.PrioritySet].MainscreenL1 && state.Layer1) { CopySingleTileToArray(pixels, GetTilePixels(L1Priority0, x, y), this.Width_p, x, y); }
+                if (prioritySets[tilesetPack.PrioritySet].MainscreenL1 && state.Layer1 && !location.DisableL1) { CopySingleTileToArray(pixels, GetTilePixels(L1Priority0, x, y), this.Width_p, x, y); }
                 if (prioritySets[tilesetPack.PrioritySet].MainscreenL2 && state.Layer2) { CopySingleTileToArray(pixels, GetTilePixels(L2Priority1, x, y), this.Width_p, x, y); }
-                if (prioritySets[tilesetPack.PrioritySet].MainscreenL1 && state.Layer1) { CopySingleTileToArray(pixels, GetTilePixels(L1Priority1, x, y), this.Width_p, x, y); }
+                if (prioritySets[tilesetPack.PrioritySet].MainscreenL1 && state.Layer1 && !location.DisableL1) { CopySingleTileToArray(pixels, GetTilePixels(L1Priority1, x, y), this.Width_p, x, y); }
                 // With no subscreen, pixels left transparent after all layers are filled with
                 // opaque black when BG is on.
                 if (state.BG)
@@ -664,7 +664,7 @@ namespace MAPJESTER
                 tile = new int[tile.Length];
             }
             //L1, pri 0
-            if (prioritySets[tilesetPack.PrioritySet].SubscreenL1 && state.Layer1)
+            if (prioritySets[tilesetPack.PrioritySet].SubscreenL1 && state.Layer1 && !location.DisableL1)
             {
                 tile = GetTilePixels(L1Priority0, x, y);
                 CopySingleTileToArray(subscreen, tile, this.Width_p, x, y);
@@ -680,7 +680,7 @@ namespace MAPJESTER
             }
 
             //L1, pri1
-            if (prioritySets[tilesetPack.PrioritySet].SubscreenL1 && state.Layer1)
+            if (prioritySets[tilesetPack.PrioritySet].SubscreenL1 && state.Layer1 && !location.DisableL1)
             {
                 tile = GetTilePixels(L1Priority1, x, y);
                 CopySingleTileToArray(subscreen, tile, this.Width_p, x, y);
@@ -883,8 +883,8 @@ namespace MAPJESTER
         {
             if (x < 0) { x = 0; }
             if (y < 0) { y = 0; }
-            if (x >= Size_p.Width) { x = Size_p.Width; }
-            if (y >= Size_p.Height) { y = Size_p.Height; }
+            if (x >= Size_p.Width) { x = Size_p.Width - 1; }
+            if (y >= Size_p.Height) { y = Size_p.Height - 1; }
 
             y /= 16;
             x /= 16;
@@ -900,7 +900,9 @@ namespace MAPJESTER
         //rebuild the entire thing
         override public void RedrawTilemap()
         {
+            Array.Clear(L1Priority0, 0, L1Priority0.Length);
             Array.Clear(L1Priority1, 0, L1Priority1.Length);
+            Array.Clear(L2Priority0, 0, L2Priority0.Length);
             Array.Clear(L2Priority1, 0, L2Priority1.Length);
 
             //get the tilemap pack of the location

@@ -10,6 +10,7 @@ namespace MapJester.Tests
 	public class TilemapEditorTests : IDisposable
 	{
 		private Location location;
+		private Tileset tileset;
 		private LocationTilemap tilemap;
 		private TilesetEditor tilesetEditor;
 		private TilemapEditor editor;
@@ -20,7 +21,7 @@ namespace MapJester.Tests
 			TestRom.Open();
 			location = Model.Locations[0];
 			PaletteSet paletteSet = Model.PaletteSets[location.PaletteSetIndex];
-			Tileset tileset = new Tileset(location, paletteSet);
+			tileset = new Tileset(location, paletteSet);
 			tilemap = new LocationTilemap(location, tileset, null);
 			SoliditySet soliditySet = new SoliditySet(location.TilesetPackIndex);
 			Overlay overlay = new Overlay();
@@ -75,6 +76,23 @@ namespace MapJester.Tests
 			for (int y = 2 * 16; y < 3 * 16; y++)
 				for (int x = 5 * 16; x < 6 * 16; x++)
 					Assert.Equal(full[y * 1024 + x], tilemap.Pixels[y * 1024 + x]);
+		}
+
+		[Fact]
+		public void AMapDrawnAgainOrATileDrawnShowsWhatANewMapShows()
+		{
+			// Tile 1's subtile 0 becomes a blank graphic of priority 1: no old pixels stay under it.
+			Bits.SetShort(tileset.Tilesets_bytes[0], 8, 0x2000);
+			tileset.RedrawTilesets();
+			tilemap.RedrawTilemap();
+			Assert.Equal(new LocationTilemap(location, tileset, null).Pixels, tilemap.Pixels);
+
+			// With L1 disabled, an L1 tile drawn on the map is not shown.
+			location.DisableL1 = true;
+			tilemap.RedrawTilemap();
+			int[] shown = (int[])tilemap.Pixels.Clone();
+			tilemap.SetTileNum(2, 0, 5 * 16, 2 * 16);
+			Assert.Equal(shown, tilemap.Pixels);
 		}
 
 		[Fact]
