@@ -287,7 +287,7 @@ namespace MAPJESTER
 			if (currentExit < exits.Count)
 			{
 				exits.Remove(exits[currentExit]);
-				currentExit = 0;
+				CurrentExit = 0;
 			}
 		}
 

@@ -155,6 +155,9 @@ namespace MAPJESTER {
             if (monster) {
                 // Bits this method does not set keep whatever the image already held.
                 rom[offset] |= 0x0F;
+            } else if ((rom[offset] & 0x0F) == 0x0F) {
+                // A record that was a monster loses the bits that mark it, so it reads back as an NPC.
+                rom[offset] &= 0xF0;
             }
 
             Bits.SetBit(rom, offset, 5, useSprite);
@@ -166,10 +169,10 @@ namespace MAPJESTER {
             if (monster) {
                 rom[offset++] = level;
                 for (i = 0; i < 3; i++) {
-                    // The first inactive slot ends the list, so active slots must run unbroken
-                    // from slot 0, matching how reading stops.
+                    // The first inactive slot ends the list with a 0xFF, so active slots must run
+                    // unbroken from slot 0, matching how reading stops.
                     if (!active[i]) {
-                        offset++;
+                        rom[offset++] = 0xFF;
                         return;
                     }
 

@@ -148,12 +148,13 @@ namespace MAPJESTER {
             offset++;
         }
         public void Assemble() {
-            // Records go back to back from the stored start, and a local copy keeps Offset
-            // unchanged.
+            // Records go back to back from the stored start, then the 0xFF that ends the list,
+            // and a local copy keeps Offset unchanged.
             int offset = this.offset;
             foreach (NPC npc in npcs) {
                 npc.Assemble(ref offset);
             }
+            rom[offset] = 0xFF;
         }
         public void Clear() {
             npcs.Clear();
@@ -179,7 +180,7 @@ namespace MAPJESTER {
             if (currentNPC < npcs.Count) {
                 npcs.Remove(npcs[currentNPC]);
                 // Selection goes back to the first entry after a removal.
-                currentNPC = 0;
+                CurrentNPC = 0;
             }
         }
         public void Reverse(int index) {

@@ -242,6 +242,36 @@ namespace MapJester.Tests
 		}
 
 		[Fact]
+		public void NPCRecordEditsReadBackFromTheRomAsMade()
+		{
+			Locations form = Open(out string path);
+			Set(form, "locationNum", 1);
+			// The monster's second slot is turned off: the record and the list end after its first.
+			Private.Field<CheckBox>(form, "npcActive1").Checked = false;
+			Dialogs.Answer(form.Close, DialogResult.Yes);
+			NPC npc = new NPCMap(TestRom.NPCMap1).Npcs.Single();
+			Assert.Equal(new[] { true, false, false }, npc.Active);
+
+			// Then it is made a plain NPC, and reads back as one.
+			form = new Locations();
+			form.Show();
+			Set(form, "locationNum", 1);
+			Private.Field<CheckBox>(form, "npcMonster").Checked = false;
+			Dialogs.Answer(form.Close, DialogResult.Yes);
+			npc = new NPCMap(TestRom.NPCMap1).Npcs.Single();
+			Assert.False(npc.Monster);
+			Assert.Equal(10, npc.X[0]);
+
+			// After a removal the map's properties edit the record now selected.
+			NPCMap npcMap = Model.Locations[0].NPCMap;
+			npcMap.New(1, new System.Drawing.Point(1, 2));
+			npcMap.CurrentNPC = 1;
+			npcMap.Remove();
+			npcMap.Script = 0x55;
+			Assert.Equal(0x55, npcMap.Npcs.Single().Script);
+		}
+
+		[Fact]
 		public void ExitEditsSurviveMovingAwayAndBack()
 		{
 			Locations form = Open(out string path);
