@@ -229,7 +229,7 @@ namespace MAPJESTER
             byte format = (byte)(layer == 2 ? 0x10 : 0x20);
             byte[] gfxSet = layer == 2 ? graphicsL3 : graphics;
 
-            if (tilesets_tiles[layer] != null)
+            if (layer < tilesets_tiles.Length && tilesets_tiles[layer] != null)
             {
                 DrawTileset(tilesets_index[layer], tilesets_tiles[layer], gfxSet, format);
             }
@@ -297,7 +297,7 @@ namespace MAPJESTER
 
         public int GetTileNum(int layer, int x, int y)
         {
-            if (layer < 3)
+            if (layer < tilesets_tiles.Length)
             {
                 // Tiles are laid out 16 per row, so (3, 2) is tile 35.
                 return tilesets_tiles[layer][x + y * 16].Index;

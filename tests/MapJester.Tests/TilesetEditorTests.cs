@@ -47,6 +47,9 @@ namespace MapJester.Tests
 
 				((ToolStripButton[])Private.Field(editor, "layerButtons"))[1].PerformClick();
 				Assert.Equal(1, editor.Layer);
+				// The tileset has no L3 tiles: L3 is redrawn as nothing and reads as tile 0.
+				tileset.RedrawTilesets(2);
+				Assert.Equal(0, tileset.GetTileNum(2, 3, 2));
 			}
 		}
 
