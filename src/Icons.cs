@@ -23,6 +23,7 @@ namespace MAPJESTER {
                             g.DrawImage(tile, x, y);
                         }
                     }
+                    g.Dispose();
                 }
                 return emptyBlock;
             }

@@ -160,9 +160,10 @@ namespace MAPJESTER
                         {
                             graphics = Comp.DecompressSD3_GRAPHICS(Model.ROM, index);
                             pointer = Bits.GetInt24(Model.ROM, (((index & 0x1FFF) * 3) + 0xD02D0));
-                            writer = new BinaryWriter(File.Open(dir + "graphicSet." + pointer.ToString("X6") + ".bin", FileMode.Create));
-                            writer.Write(graphics);
-                            writer.Close();
+                            using (writer = new BinaryWriter(File.Open(dir + "graphicSet." + pointer.ToString("X6") + ".bin", FileMode.Create)))
+                            {
+                                writer.Write(graphics);
+                            }
                         }
                     }
                 }

@@ -495,13 +495,9 @@ namespace MAPJESTER {
 			try {
 				FileInfo fileInfo = new FileInfo(fileName);
 				romLength = (int)fileInfo.Length;
-				FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-				BinaryReader binaryReader = new BinaryReader(fileStream);
-		
-				rom = binaryReader.ReadBytes(romLength);
-		
-				binaryReader.Close();
-				fileStream.Close();
+				using(BinaryReader binaryReader = new BinaryReader(new FileStream(fileName, FileMode.Open, FileAccess.Read))) {
+					rom = binaryReader.ReadBytes(romLength);
+				}
 
 				if(MAPJESTER.Properties.Settings.Default.CreateBackupROM) {
 					DateTime currentTime = DateTime.Now;
@@ -642,9 +638,9 @@ namespace MAPJESTER {
 				// and the offsets 0xFFDE and 0xFFDC stay image offsets.
 				SetRomChecksum();
 				AddHeader();
-				BinaryWriter outf = new BinaryWriter(File.Open(fileName, FileMode.Create));
-				outf.Write(rom);
-				outf.Close();
+				using(BinaryWriter outf = new BinaryWriter(File.Open(fileName, FileMode.Create))) {
+					outf.Write(rom);
+				}
 
 				if(MAPJESTER.Properties.Settings.Default.CreateBackupROMSave) {
 					DateTime currentTime = DateTime.Now;
@@ -668,10 +664,11 @@ namespace MAPJESTER {
 				}
 
 				// Stripping the header again puts rom back to the headerless layout every getter
-				// assumes. If the write throws, this is skipped and the header stays attached.
+				// assumes, also when the write throws.
 				RemoveHeader();
 				return true;
 			} catch(Exception e) {
+				RemoveHeader();
 				MessageBox.Show("Map Jester was unable to write to the file.\n\n" + e.Message, "MAP JESTER");
 				return false;
 			}

@@ -149,6 +149,10 @@ namespace MapJester.Tests
 					// After the save the image is headerless again, so offsets stay image offsets.
 					Assert.Equal(0x100000, Model.ROM.Length);
 					Assert.Equal(0x56, Model.ROM[0x1234]);
+					// So it is after a save that fails.
+					Model.FileName = path + "/none.smc";
+					Assert.Single(Dialogs.Answer(() => Model.WriteRom(), DialogResult.OK));
+					Assert.Equal(0x100000, Model.ROM.Length);
 				}
 			}
 			finally
