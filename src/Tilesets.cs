@@ -245,8 +245,7 @@ namespace MAPJESTER
         {
             AssembleWords(layer);
             AssembleGraphics();
-            if (layer < tilesets_tiles.Length)
-                RedrawTilesets(layer);
+            RedrawTilesets(layer);
         }
 
         /// <summary>
