@@ -514,7 +514,7 @@ namespace MAPJESTER
 			// tabPageNPCs
 			tabPageNPCs = new TabPage("NPCs");
 			page = tabPageNPCs;
-			npcMapNum = Number(page, "NPC map", 5, 8, 0, 0xFFFF, true, npcPackNum_ValueChanged);
+			npcMapNum = Number(page, "NPC map", 5, 8, 0, 0xFFFF, true, npcMapNum_ValueChanged);
 			npcListBox = List(page, 5, 34, 340, 80, npcListBox_SelectedIndexChanged);
 			groupBoxNPCMemory = Group(page, "Memory", 5, 118, 340, 70);
 			npcMemoryAddress = Number(groupBoxNPCMemory, "Address", 5, 18, 0x7E0000, 0x7E00FF, true, npcMemoryAddress_ValueChanged);

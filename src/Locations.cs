@@ -38,7 +38,7 @@ namespace MAPJESTER
 
             CreateDir(fullPath + "Graphic Sets\\");
 
-            BinaryWriter graphicWriter;
+            BinaryWriter writer;
             byte[] graphics;
             int pointer;
             foreach (GraphicsPack pack in Model.GraphicsPacks)
@@ -54,9 +54,9 @@ namespace MAPJESTER
                         // from 0x12 * 3 + 0xD02D0 = 0xD0306. The pointer is only used in the file
                         // name; decompression uses the full index.
                         pointer = Bits.GetInt24(Model.ROM, (((index & 0x1FFF) * 3) + 0xD02D0));
-                        graphicWriter = new BinaryWriter(File.Open(fullPath + "Graphic Sets\\graphicSet." + pointer.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
-                        graphicWriter.Write(graphics);
-                        graphicWriter.Close();
+                        writer = new BinaryWriter(File.Open(fullPath + "Graphic Sets\\graphicSet." + pointer.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
+                        writer.Write(graphics);
+                        writer.Close();
                     }
                 }
             }
@@ -70,60 +70,60 @@ namespace MAPJESTER
                 // offset, so 0xC81234 reads from 0x081234. The file is still named by the stored
                 // offset.
                 tilemap = Comp.DecompressSD3_TILEMAPS(Model.ROM, pack.L1_offset - 0xC00000);
-                graphicWriter = new BinaryWriter(File.Open(fullPath + "Tile Maps\\tilemap." + pack.L1_offset.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
-                graphicWriter.Write(tilemap);
-                graphicWriter.Close();
+                writer = new BinaryWriter(File.Open(fullPath + "Tile Maps\\tilemap." + pack.L1_offset.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
+                writer.Write(tilemap);
+                writer.Close();
 
                 tilemap = Comp.DecompressSD3_TILEMAPS(Model.ROM, pack.L2_offset - 0xC00000);
-                graphicWriter = new BinaryWriter(File.Open(fullPath + "Tile Maps\\tilemap." + pack.L2_offset.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
-                graphicWriter.Write(tilemap);
-                graphicWriter.Close();
+                writer = new BinaryWriter(File.Open(fullPath + "Tile Maps\\tilemap." + pack.L2_offset.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
+                writer.Write(tilemap);
+                writer.Close();
             }
 
             CreateDir(fullPath + "Tile Sets\\");
             CreateDir(fullPath + "Solidity Sets\\");
 
-            int tilesetP1;
-            byte[] tileset1;
-            int soliditySetP1;
-            byte[] solidSet1;
+            int tilesetL1Pointer;
+            byte[] tilesetL1;
+            int solidityL1Offset;
+            byte[] solidityL1;
 
-            int tilesetP2;
-            byte[] tileset2;
-            int soliditySetP2;
-            byte[] solidSet2;
+            int tilesetL2Pointer;
+            byte[] tilesetL2;
+            int solidityL2Offset;
+            byte[] solidityL2;
             foreach (TilesetPack pack in Model.TilesetPacks)
             {
                 // Tileset pointers are 3-byte entries, L1 at 0xD0000 and L2 at 0xD00D8.
                 // TilesetL1 = 4 reads from 0xD000C.
-                tilesetP1 = Bits.GetInt24(Model.ROM, ((pack.TilesetL1 * 3) + 0xD0000));
-                tileset1 = Comp.DecompressSD3_TILESETS(Model.ROM, tilesetP1 - 0xC00000);
-                tilesetP2 = Bits.GetInt24(Model.ROM, ((pack.TilesetL2 * 3) + 0xD00D8));
-                tileset2 = Comp.DecompressSD3_TILESETS(Model.ROM, tilesetP2 - 0xC00000);
+                tilesetL1Pointer = Bits.GetInt24(Model.ROM, ((pack.TilesetL1 * 3) + 0xD0000));
+                tilesetL1 = Comp.DecompressSD3_TILESETS(Model.ROM, tilesetL1Pointer - 0xC00000);
+                tilesetL2Pointer = Bits.GetInt24(Model.ROM, ((pack.TilesetL2 * 3) + 0xD00D8));
+                tilesetL2 = Comp.DecompressSD3_TILESETS(Model.ROM, tilesetL2Pointer - 0xC00000);
 
-                graphicWriter = new BinaryWriter(File.Open(fullPath + "Tile Sets\\tileset." + tilesetP1.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
-                graphicWriter.Write(tileset1);
-                graphicWriter.Close();
+                writer = new BinaryWriter(File.Open(fullPath + "Tile Sets\\tileset." + tilesetL1Pointer.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
+                writer.Write(tilesetL1);
+                writer.Close();
 
-                graphicWriter = new BinaryWriter(File.Open(fullPath + "Tile Sets\\tileset." + tilesetP2.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
-                graphicWriter.Write(tileset2);
-                graphicWriter.Close();
+                writer = new BinaryWriter(File.Open(fullPath + "Tile Sets\\tileset." + tilesetL2Pointer.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
+                writer.Write(tilesetL2);
+                writer.Close();
 
                 // Solidity pointers are 16-bit entries, with the L1 table at 0xD01B0 and the L2
                 // table at 0xD0240. The value is relative to 0xC0000, so 0x1234 gives ROM offset
                 // 0xD1234 directly, with no 0xC00000 subtraction.
-                soliditySetP1 = Bits.GetShort(Model.ROM, (((pack.TilesetL1 * 2) + 0xD01B0))) + 0xC0000;
-                solidSet1 = Comp.DecompressSD3_SOLIDITY(Model.ROM, soliditySetP1);
-                soliditySetP2 = Bits.GetShort(Model.ROM, (((pack.TilesetL2 * 2) + 0xD0240))) + 0xC0000;
-                solidSet2 = Comp.DecompressSD3_SOLIDITY(Model.ROM, soliditySetP2);
+                solidityL1Offset = Bits.GetShort(Model.ROM, (((pack.TilesetL1 * 2) + 0xD01B0))) + 0xC0000;
+                solidityL1 = Comp.DecompressSD3_SOLIDITY(Model.ROM, solidityL1Offset);
+                solidityL2Offset = Bits.GetShort(Model.ROM, (((pack.TilesetL2 * 2) + 0xD0240))) + 0xC0000;
+                solidityL2 = Comp.DecompressSD3_SOLIDITY(Model.ROM, solidityL2Offset);
 
-                graphicWriter = new BinaryWriter(File.Open(fullPath + "Solidity Sets\\soliditySet." + soliditySetP1.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
-                graphicWriter.Write(solidSet1);
-                graphicWriter.Close();
+                writer = new BinaryWriter(File.Open(fullPath + "Solidity Sets\\soliditySet." + solidityL1Offset.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
+                writer.Write(solidityL1);
+                writer.Close();
 
-                graphicWriter = new BinaryWriter(File.Open(fullPath + "Solidity Sets\\soliditySet." + soliditySetP2.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
-                graphicWriter.Write(solidSet2);
-                graphicWriter.Close();
+                writer = new BinaryWriter(File.Open(fullPath + "Solidity Sets\\soliditySet." + solidityL2Offset.ToString("X6") + ".bin", FileMode.Create, FileAccess.ReadWrite));
+                writer.Write(solidityL2);
+                writer.Close();
             }
         }
         #endregion Extract tileset data
@@ -798,7 +798,7 @@ namespace MAPJESTER
             Updating = false;
         }
 
-        private void npcPackNum_ValueChanged(object sender, EventArgs e)
+        private void npcMapNum_ValueChanged(object sender, EventArgs e)
         {
             if (Updating)
             {
@@ -1160,8 +1160,8 @@ namespace MAPJESTER
 
             RefreshTilemodProperties();
 
-            mapPaletteSetNum.Value = (decimal)location.PaletteSetIndex;
-            spriteColorSwitch.Value = (decimal)location.SpriteColorSwitch;
+            mapPaletteSetNum.Value = location.PaletteSetIndex;
+            spriteColorSwitch.Value = location.SpriteColorSwitch;
 
             // Checklist items map to B5b0 through B5b3, then B5b5 and B5b6, then UseWindDrum.
             // There is no item for B5b4, and this order must match the checklist.
