@@ -81,11 +81,11 @@ namespace MAPJESTER
             offsets = new int[] { tilemapPack.L1_offset - 0xC00000, tilemapPack.L2_offset - 0xC00000 };
 
             //get the sections map from the ROM
-            int ff = tilemapPack.L1_offset - 0xC00000;
-            tilemaps_Bytes[0] = Comp.DecompressSD3_TILEMAPS(Model.ROM, ff);
+            int offset = tilemapPack.L1_offset - 0xC00000;
+            tilemaps_Bytes[0] = Comp.DecompressSD3_TILEMAPS(Model.ROM, offset);
             
-            ff = tilemapPack.L2_offset - 0xC00000;
-            tilemaps_Bytes[1] = Comp.DecompressSD3_TILEMAPS(Model.ROM, ff);
+            offset = tilemapPack.L2_offset - 0xC00000;
+            tilemaps_Bytes[1] = Comp.DecompressSD3_TILEMAPS(Model.ROM, offset);
             // Tile changes edit the raw bytes, so they are applied before the layers are decoded.
             if (state.TileMods) { ApplyTilemods(); }
 
@@ -158,43 +158,43 @@ namespace MAPJESTER
         #region Methods
 
         //this function updates the data in the Tilemap after a change has been made, instead of rebuilding the entire tilemap
-        private void ChangeSingleTile(int layer, int placement, int tile, int x, int y)
+        private void ChangeSingleTile(int layer, int placement, int tileNum, int x, int y)
         {
             //change the tile's pixels
-            tilemaps_Tiles[layer][placement] = tileset.Tilesets_tiles[layer][tile];
-            Tile growTile = tilemaps_Tiles[layer][placement];
+            tilemaps_Tiles[layer][placement] = tileset.Tilesets_tiles[layer][tileNum];
+            Tile changedTile = tilemaps_Tiles[layer][placement];
 
             //select the arrays to draw to
-            int[] prioritySrc0 = null;
-            int[] prioritySrc1 = null;
+            int[] priorityDst0 = null;
+            int[] priorityDst1 = null;
             switch (layer)
             {
                 case 0:
-                    prioritySrc0 = L1Priority0;
-                    prioritySrc1 = L1Priority1;
+                    priorityDst0 = L1Priority0;
+                    priorityDst1 = L1Priority1;
                     break;
                 case 1:
-                    prioritySrc0 = L2Priority0;
-                    prioritySrc1 = L2Priority1;
+                    priorityDst0 = L2Priority0;
+                    priorityDst1 = L2Priority1;
                     break;
             }
 
             //clear misc pixel arrays
-            ClearSingleTile(prioritySrc0, x, y);
-            ClearSingleTile(prioritySrc1, x, y);
+            ClearSingleTile(priorityDst0, x, y);
+            ClearSingleTile(priorityDst1, x, y);
 
             //draw subtile based on its priority
-            if (!growTile.Subtiles[0].Priority1) { Do.PixelsToPixels(growTile.Subtiles[0].Pixels, prioritySrc0, this.Width_p, new Rectangle(x, y, 8, 8), true);} 
-            else { Do.PixelsToPixels(growTile.Subtiles[0].Pixels, prioritySrc1, this.Width_p, new Rectangle(x, y, 8, 8), true); }
+            if (!changedTile.Subtiles[0].Priority1) { Do.PixelsToPixels(changedTile.Subtiles[0].Pixels, priorityDst0, this.Width_p, new Rectangle(x, y, 8, 8), true);} 
+            else { Do.PixelsToPixels(changedTile.Subtiles[0].Pixels, priorityDst1, this.Width_p, new Rectangle(x, y, 8, 8), true); }
             
-            if (!growTile.Subtiles[1].Priority1) { Do.PixelsToPixels(growTile.Subtiles[1].Pixels, prioritySrc0, this.Width_p, new Rectangle(x + 8, y, 8, 8), true); }
-            else { Do.PixelsToPixels(growTile.Subtiles[1].Pixels, prioritySrc1, this.Width_p, new Rectangle(x + 8, y, 8, 8), true); }
+            if (!changedTile.Subtiles[1].Priority1) { Do.PixelsToPixels(changedTile.Subtiles[1].Pixels, priorityDst0, this.Width_p, new Rectangle(x + 8, y, 8, 8), true); }
+            else { Do.PixelsToPixels(changedTile.Subtiles[1].Pixels, priorityDst1, this.Width_p, new Rectangle(x + 8, y, 8, 8), true); }
             
-            if (!growTile.Subtiles[2].Priority1) { Do.PixelsToPixels(growTile.Subtiles[2].Pixels, prioritySrc0, this.Width_p, new Rectangle(x, y + 8, 8, 8), true); }
-            else { Do.PixelsToPixels(growTile.Subtiles[2].Pixels, prioritySrc1, this.Width_p, new Rectangle(x, y + 8, 8, 8), true); }
+            if (!changedTile.Subtiles[2].Priority1) { Do.PixelsToPixels(changedTile.Subtiles[2].Pixels, priorityDst0, this.Width_p, new Rectangle(x, y + 8, 8, 8), true); }
+            else { Do.PixelsToPixels(changedTile.Subtiles[2].Pixels, priorityDst1, this.Width_p, new Rectangle(x, y + 8, 8, 8), true); }
             
-            if (!growTile.Subtiles[3].Priority1) { Do.PixelsToPixels(growTile.Subtiles[3].Pixels, prioritySrc0, this.Width_p, new Rectangle(x + 8, y + 8, 8, 8), true);}
-            else { Do.PixelsToPixels(growTile.Subtiles[3].Pixels, prioritySrc1, this.Width_p, new Rectangle(x + 8, y + 8, 8, 8), true); }
+            if (!changedTile.Subtiles[3].Priority1) { Do.PixelsToPixels(changedTile.Subtiles[3].Pixels, priorityDst0, this.Width_p, new Rectangle(x + 8, y + 8, 8, 8), true);}
+            else { Do.PixelsToPixels(changedTile.Subtiles[3].Pixels, priorityDst1, this.Width_p, new Rectangle(x + 8, y + 8, 8, 8), true); }
 
             //if the subscreen exists, also update the subscreen with the changed tile
             if (prioritySets[tilesetPack.PrioritySet].SubscreenL1 && state.Layer1 ||
@@ -279,7 +279,7 @@ namespace MAPJESTER
             if (tileset.Tilesets_tiles[layer] == null) { return; } //make sure the tileset is okay
             int iter = 0; //keeps track of where we are in the byte array
             tilemaps_Tiles[layer] = new Tile[Width * Height]; //make an array to hold the tile data
-            int tileByte;
+            int tileWord;
 
             int placement = 0;
             for (int y = 0; y < Height; y++) {
@@ -287,15 +287,15 @@ namespace MAPJESTER
                     
 		        	//get the actual tile number
 		        	placement = y * Width + x;
-                    tileByte = Bits.GetShort(tilemaps_Bytes[layer], iter);
+                    tileWord = Bits.GetShort(tilemaps_Bytes[layer], iter);
 		        	iter += 2;
 
-                    tilemaps_Tiles[layer][placement] = new Tile(tileByte & 255);
+                    tilemaps_Tiles[layer][placement] = new Tile(tileWord & 255);
 		        	// The new Tile shares the tileset's Subtile objects rather than copying them.
-		        	for (int s = 0; s < 4; s++) { tilemaps_Tiles[layer][placement].Subtiles[s] = tileset.Tilesets_tiles[layer][tileByte & 255].Subtiles[s]; }
+		        	for (int s = 0; s < 4; s++) { tilemaps_Tiles[layer][placement].Subtiles[s] = tileset.Tilesets_tiles[layer][tileWord & 255].Subtiles[s]; }
 
-                    tilemaps_Tiles[layer][placement].Mirror = (tileByte & 16384) == 16384;
-                    tilemaps_Tiles[layer][placement].Invert = (tileByte & 32768) == 32768;
+                    tilemaps_Tiles[layer][placement].Mirror = (tileWord & 16384) == 16384;
+                    tilemaps_Tiles[layer][placement].Invert = (tileWord & 32768) == 32768;
 		        }
 		    }
         }
@@ -569,8 +569,7 @@ namespace MAPJESTER
         /// </summary>
         private void DrawSingleMainscreenTile(int x, int y)
         {
-            Color colorBlack = Color.Black;
-            int transparencyRGB = colorBlack.ToArgb();
+            int transparencyRGB = Color.Black.ToArgb();
             tile = new int[tile.Length];
             tileColorMath = new int[tileColorMath.Length];
 
@@ -796,8 +795,8 @@ namespace MAPJESTER
                     int memory1d_retPixels = y * s.Width + x;
                     if (memory1d_layerPixels < pixels.Length && memory1d_retPixels < ret.Length)
                     {
-                        if (pixels[memory1d_layerPixels] != 0) { ret[memory1d_retPixels] = Color.FromArgb(pixels[memory1d_layerPixels]).ToArgb(); }
-                        else if(state.BG) { ret[memory1d_retPixels] = Color.FromArgb(blankPixel).ToArgb(); }
+                        if (pixels[memory1d_layerPixels] != 0) { ret[memory1d_retPixels] = pixels[memory1d_layerPixels]; }
+                        else if(state.BG) { ret[memory1d_retPixels] = blankPixel; }
                     }
                 }
             }
@@ -912,11 +911,11 @@ namespace MAPJESTER
             offsets = new int[] { tilemapPack.L1_offset - 0xC00000, tilemapPack.L2_offset - 0xC00000 };
 
             //get the sections map from the ROM
-            int ff = tilemapPack.L1_offset - 0xC00000;
-            tilemaps_Bytes[0] = Comp.DecompressSD3_TILEMAPS(Model.ROM, ff);
+            int offset = tilemapPack.L1_offset - 0xC00000;
+            tilemaps_Bytes[0] = Comp.DecompressSD3_TILEMAPS(Model.ROM, offset);
 
-            ff = tilemapPack.L2_offset - 0xC00000;
-            tilemaps_Bytes[1] = Comp.DecompressSD3_TILEMAPS(Model.ROM, ff);
+            offset = tilemapPack.L2_offset - 0xC00000;
+            tilemaps_Bytes[1] = Comp.DecompressSD3_TILEMAPS(Model.ROM, offset);
             // Tile changes edit the raw bytes, so they must run before CreateLayer decodes them.
             if (state.TileMods) { ApplyTilemods(); }
 
