@@ -26,17 +26,17 @@ namespace MAPJESTER
         public byte[] Tileset_bytes 
         { 
             get { 
-                return tilesets_index[0]; 
+                return tilesets_bytes[0]; 
             } 
             set { 
-                tilesets_index[0] = value; 
+                tilesets_bytes[0] = value; 
             } 
         }
 
         public byte[][] Tilesets_bytes
         {
-            get { return tilesets_index; }
-            set { tilesets_index = value; }
+            get { return tilesets_bytes; }
+            set { tilesets_bytes = value; }
         }
 
         public byte[] Graphics
@@ -68,7 +68,7 @@ namespace MAPJESTER
         // List of Tiles
         private Tile[][] tilesets_tiles = new Tile[2][];  // Tileset pics for L1 and L2
 
-        private byte[][] tilesets_index = new byte[2][];
+        private byte[][] tilesets_bytes = new byte[2][];
 
         public Tileset(Location location, PaletteSet paletteSet) {
             this.location = location;
@@ -81,12 +81,12 @@ namespace MAPJESTER
             // Each L1 entry is a 24-bit pointer, 3 bytes wide, so entry 2 is read at 0xD0006;
             // subtracting 0xC00000 turns the pointer into an offset in the image.
             tilesetPtr = Bits.GetInt24(rom, tilesetPack.TilesetL1 * 0x3 + 0xD0000) - 0xC00000;
-            tilesets_index[0] = Comp.DecompressSD3_TILESETS(rom, tilesetPtr);
+            tilesets_bytes[0] = Comp.DecompressSD3_TILESETS(rom, tilesetPtr);
 
             // Tileset pointer for Level2
             tilesetPtr = Bits.GetInt24(rom, tilesetPack.TilesetL2 * 0x3 + 0xD00D8) - 0xC00000;
             // The L2 pointers sit in a second 3-byte table starting at 0xD00D8.
-            tilesets_index[1] = Comp.DecompressSD3_TILESETS(rom, tilesetPtr);
+            tilesets_bytes[1] = Comp.DecompressSD3_TILESETS(rom, tilesetPtr);
 
             // Graphics Pack (4 pointers)
             graphicsPack = tilesetPack.GraphicsPack;
@@ -161,8 +161,8 @@ namespace MAPJESTER
 
             // The Tile objects must exist first, because DrawTileset fills their Subtiles in
             // place.
-            DrawTileset(tilesets_index[0], tilesets_tiles[0], graphics, 0x20);
-            DrawTileset(tilesets_index[1], tilesets_tiles[1], graphics, 0x20);
+            DrawTileset(tilesets_bytes[0], tilesets_tiles[0], graphics, 0x20);
+            DrawTileset(tilesets_bytes[1], tilesets_tiles[1], graphics, 0x20);
         }
 
         public void DrawTileset(byte[] src, Tile[] dst, byte[] graphics, byte format)
@@ -216,11 +216,11 @@ namespace MAPJESTER
         {
             if (tilesets_tiles[0] != null)
             {
-                DrawTileset(tilesets_index[0], tilesets_tiles[0], graphics, 0x20);
+                DrawTileset(tilesets_bytes[0], tilesets_tiles[0], graphics, 0x20);
             }
             if (tilesets_tiles[1] != null)
             {
-                DrawTileset(tilesets_index[1], tilesets_tiles[1], graphics, 0x20);
+                DrawTileset(tilesets_bytes[1], tilesets_tiles[1], graphics, 0x20);
             }
         }
 
@@ -231,7 +231,7 @@ namespace MAPJESTER
 
             if (layer < tilesets_tiles.Length && tilesets_tiles[layer] != null)
             {
-                DrawTileset(tilesets_index[layer], tilesets_tiles[layer], gfxSet, format);
+                DrawTileset(tilesets_bytes[layer], tilesets_tiles[layer], gfxSet, format);
             }
         }
 
@@ -264,15 +264,15 @@ namespace MAPJESTER
         {
             if (layer >= tilesets_tiles.Length)
                 return;
-            DrawTileset(tilesets_tiles[layer], tilesets_index[layer]);
+            DrawTileset(tilesets_tiles[layer], tilesets_bytes[layer]);
             int offset;
             if (layer == 0)
                 offset = Bits.GetInt24(rom, tilesetPack.TilesetL1 * 0x3 + 0xD0000) - 0xC00000;
             else
                 offset = Bits.GetInt24(rom, tilesetPack.TilesetL2 * 0x3 + 0xD00D8) - 0xC00000;
             // As with the tilemaps, a layer is written only when its words differ from the block's.
-            if (!tilesets_index[layer].SequenceEqual(Comp.DecompressSD3_TILESETS(rom, offset)))
-                Model.Compress(tilesets_index[layer], rom, true, offset, offset + Comp.BlockSize(rom, offset), tilesets_index[layer].Length, "tileset L" + (layer + 1));
+            if (!tilesets_bytes[layer].SequenceEqual(Comp.DecompressSD3_TILESETS(rom, offset)))
+                Model.Compress(tilesets_bytes[layer], rom, true, offset, offset + Comp.BlockSize(rom, offset), tilesets_bytes[layer].Length, "tileset L" + (layer + 1));
         }
 
         private void AssembleGraphics()
