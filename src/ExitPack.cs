@@ -401,8 +401,7 @@ namespace MAPJESTER
 
 		public Exit Copy()
 		{
-			Exit ex = new Exit();
-			return ex;
+			return new Exit();
 		}
 	}
 
@@ -513,7 +512,7 @@ namespace MAPJESTER
 			// DstX and DstY must stay below 0x40, DstF below 4 and Dst below 0x800. Any higher
 			// bits are overwritten by, or mixed into, the neighbouring fields.
 			int p = (Index * 4) + Offset;
-			rom[p] = (byte)dstX;
+			rom[p] = dstX;
 			Bits.SetBit(rom, p, 6, B0b6);
 			Bits.SetBit(rom, p++, 7, B0b7);
 			rom[p] = dstY;
@@ -528,8 +527,7 @@ namespace MAPJESTER
 
 		public Exit Copy()
 		{
-			Exit ex = new Exit();
-			return ex;
+			return new Exit();
 		}
 
 		public override void Clear()

@@ -23,7 +23,7 @@ namespace MAPJESTER
 		/// </summary>
 		public static string Numerize (string item, int index, int length)
 		{
-			return "{" + (index).ToString ("d" + length) + "}  " + item;
+			return "{" + index.ToString ("d" + length) + "}  " + item;
 		}
 
 		/// <summary>
@@ -32,7 +32,7 @@ namespace MAPJESTER
 		/// </summary>
 		public static string Numerize (string[] list, int index, int length)
 		{
-			return "{" + (index).ToString ("d" + length) + "}  " + list [index];
+			return "{" + index.ToString ("d" + length) + "}  " + list [index];
 		}
 
 		/// <summary>
@@ -50,7 +50,7 @@ namespace MAPJESTER
 			// formats -1 as "-1", giving a width of 2, but the bounds check above has already
 			// returned.
 			int length = (list.Length - 1).ToString ().Length;	// get highest zero padding length for list index
-			return "{" + (index).ToString ("d" + length) + "}  " + list [index];
+			return "{" + index.ToString ("d" + length) + "}  " + list [index];
 		}
 
 		#endregion
@@ -261,8 +261,7 @@ namespace MAPJESTER
 		/// </summary>
 		public static string ToTitleCase (string source)
 		{
-			System.Globalization.TextInfo t = Thread.CurrentThread.CurrentCulture.TextInfo;
-			return t.ToTitleCase (source.ToLower ());
+			return Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase (source.ToLower ());
 		}
 
 		/// <summary>

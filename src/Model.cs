@@ -115,8 +115,8 @@ namespace MAPJESTER {
 					int offset = 0x290002;
 					// The word at 0x290002 is relative to 0x290000, the base of this graphics
 					// bank. Example: 0x1234 decompresses from 0x291234.
-					int offset1 = Bits.GetShort(rom, offset);
-					int fixed_offset = 0x290000 + offset1;
+					int relativeOffset = Bits.GetShort(rom, offset);
+					int fixed_offset = 0x290000 + relativeOffset;
 					wmAnimatedGraphics = Comp.DecompressSD3_WMGRAPHICSET(rom, fixed_offset);
 				}
 				return wmAnimatedGraphics;
@@ -130,8 +130,8 @@ namespace MAPJESTER {
 			get {
 				if(hlAnimatedGraphics == null) {
 					int offset = 0x290000;
-					int offset1 = Bits.GetShort(rom, offset);
-					int fixed_offset = offset + offset1;
+					int relativeOffset = Bits.GetShort(rom, offset);
+					int fixed_offset = offset + relativeOffset;
 					hlAnimatedGraphics = Comp.DecompressSD3_WMGRAPHICSET(rom, fixed_offset);
 				}
 				return hlAnimatedGraphics;
@@ -150,7 +150,7 @@ namespace MAPJESTER {
 					for(int i = 0; i < 256; i++) {
 						// The 256 pointers at 0x280000 are 16-bit offsets relative to 0x280000.
 						// Each decompressed row fills 256 bytes of the 0x10000-byte map.
-						offset = Bits.GetShort(rom, i * 2 + 0x280000) + wmTilemapOffset;
+						offset = Bits.GetShort(rom, i * 2 + wmTilemapOffset) + wmTilemapOffset;
 						byte[] decomp = Comp.DecompressSD3_WMTILEMAP(rom, offset);
 						Buffer.BlockCopy(decomp, 0, wmTilemap, i * 256, 256);
 					}
@@ -544,8 +544,7 @@ namespace MAPJESTER {
 				// header, and later header checks on it see the reduced length.
 				romLength -= 512;
 				header = Bits.GetBytes(rom, 0, 512);
-				byte[] tempROM = Bits.GetBytes(rom, 512, romLength);
-				rom = tempROM;
+				rom = Bits.GetBytes(rom, 512, romLength);
 				return true;
 			} catch {
 				MessageBox.Show("Error removing header; please remove manually.");
