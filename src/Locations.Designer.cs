@@ -25,9 +25,10 @@ namespace MAPJESTER
 
             int exitPackPos = location.ExitPackIndex + 0xB0000;
 
-            // A location's exit pack is read once, so its edits stay while other locations are shown.
-            if (ExitPack == null)
-                ExitPack = new ExitPack(exitPackPos, tilemap, soliditySet);
+            // An exit pack is read once, so its edits stay while other locations are shown.
+            if (!exitPacks.ContainsKey(exitPackPos))
+                exitPacks[exitPackPos] = new ExitPack(exitPackPos, tilemap, soliditySet);
+            ExitPack = exitPacks[exitPackPos];
 
             exitsEnterEvent.Value = ExitPack.Entrance;
             exitsUpperBits.Value = ExitPack.UpperBits;

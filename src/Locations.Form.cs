@@ -30,7 +30,9 @@ namespace MAPJESTER
 		private Overlay overlay;
 		private Properties.Settings settings = Properties.Settings.Default;
 		private string fullPath;
-		// Each location's exit pack, kept from the first visit so its edits outlive a move away.
+		private ExitPack exitPack; // the exit pack shown
+		// Each exit pack read, by its offset, kept from the first visit so its edits outlive a move
+		// away. The locations that use one pack share its one object.
 		private Dictionary<int, ExitPack> exitPacks = new Dictionary<int, ExitPack>();
 		// The palette sets shown, the ones the palette editor may have changed. Only these are
 		// written back: the low sets share their bytes with the tables at 0xD0000.
@@ -52,8 +54,8 @@ namespace MAPJESTER
 
 		public ExitPack ExitPack
 		{
-			get { return exitPacks.TryGetValue(index, out ExitPack exitPack) ? exitPack : null; }
-			set { exitPacks[index] = value; }
+			get { return exitPack; }
+			set { exitPack = value; }
 		}
 
 		private TilesetPack tilesetPack

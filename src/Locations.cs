@@ -290,7 +290,7 @@ namespace MAPJESTER
             // The exit pack pointer is relative to 0xB0000. The new pack is built against the
             // current tilemap and solidity set.
             pointer = (location.ExitPackIndex + 0xB0000);
-            ExitPack = new ExitPack(pointer, tilemap, soliditySet);
+            exitPacks[pointer] = new ExitPack(pointer, tilemap, soliditySet);
             InitializeExitPack();
             picture.Invalidate();
         }
@@ -339,7 +339,7 @@ namespace MAPJESTER
             }
             #endregion Reset Destinations
 
-            ExitPack = null; // read again from the ROM by InitializeExitPack
+            exitPacks.Remove(ExitPack.Offset); // read again from the ROM by InitializeExitPack
             location = new Location(index);
             ReloadTilemapPack(location.TilemapPackPointer + 0xB0000);
             ReloadNPCMap(location.NPCMapIndex + 0xC0000);

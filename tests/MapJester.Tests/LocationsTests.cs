@@ -275,6 +275,9 @@ namespace MapJester.Tests
 		public void ExitEditsSurviveMovingAwayAndBack()
 		{
 			Locations form = Open(out string path);
+			// Location 2 uses location 0's exit pack, so both show one object.
+			Set(form, "locationNum", 2);
+			Set(form, "locationNum", 0);
 			Private.Field<ListBox>(form, "exitsListBox").SelectedIndex = 1;
 			Set(form, "exitFunction", 4);
 			ExitPack exitPack = form.ExitPack;
@@ -285,7 +288,8 @@ namespace MapJester.Tests
 			Assert.Equal(4, exitPack.Exits[1].Function);
 			Private.Field<ListBox>(form, "exitsListBox").SelectedIndex = 1;
 			Assert.Equal(4, Value(form, "exitFunction"));
-			Dialogs.Answer(form.Close, DialogResult.No);
+			Dialogs.Answer(form.Close, DialogResult.Yes);
+			Assert.Equal(4, Model.ROM[TestRom.ExitPack0 + 5] >> 3 & 7);
 		}
 	}
 }
