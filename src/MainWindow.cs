@@ -47,13 +47,8 @@ namespace MAPJESTER
 		/// </summary>
 		public void OpenMRUFile(string fileName)
 		{
-			// The Locations editor works on the open ROM's objects: it closes first (asking to save).
-			if (locations != null && !locations.IsDisposed)
-			{
-				locations.Close();
-				if (!locations.IsDisposed)
-					return;
-			}
+			if (!CloseLocations())
+				return;
 			if (Model.HexEditor != null)
 				Model.HexEditor.Dispose();
 			Model.ClearModel();
@@ -74,6 +69,17 @@ namespace MAPJESTER
 			Properties.Settings.Default.Save();
 			RefreshRecentFiles();
 			ShowStatus();
+		}
+
+		/// <summary>
+		/// The Locations editor works on the open ROM's objects and writes its edits into the ROM when
+		/// it closes: it closes first (asking to save). False when it stays open.
+		/// </summary>
+		private bool CloseLocations()
+		{
+			if (locations != null && !locations.IsDisposed)
+				locations.Close();
+			return locations == null || locations.IsDisposed;
 		}
 
 		private void ShowStatus()
@@ -135,6 +141,11 @@ namespace MAPJESTER
 
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
+			if (!CloseLocations())
+			{
+				e.Cancel = true;
+				return;
+			}
 			if (Model.ROM != null && !Model.VerifyMD5Checksum())
 			{
 				DialogResult answer = MessageBox.Show("The ROM has changed.\n\nWould you like to save it?", "MAP JESTER", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);

@@ -96,6 +96,20 @@ namespace MapJester.Tests
 			Dialogs.Answer(window.Close, DialogResult.Yes);
 			Assert.True(window.IsDisposed);
 			Assert.Equal(1, File.ReadAllBytes(first)[0x3000]);
+
+			// An edit left in the Locations editor is asked about first; Cancel keeps both windows.
+			window = new MainWindow();
+			window.Show();
+			window.OpenMRUFile(Write(TestRom.Build()));
+			Private.Invoke(window, "locations_Click", null, null);
+			Locations locations = Private.Field<Locations>(window, "locations");
+			Private.Field<NumericUpDown>(locations, "spriteColorSwitch").Value = 13;
+			asked = Dialogs.Answer(window.Close, DialogResult.Cancel);
+			Assert.Contains("Locations have not been saved", asked.Single());
+			Assert.False(window.IsDisposed || locations.IsDisposed);
+			// Yes writes its edits, so the main window's question follows.
+			Assert.Contains("changed", Dialogs.Answer(window.Close, DialogResult.Yes, DialogResult.No).Last());
+			Assert.True(window.IsDisposed);
 		}
 
 		[Fact]
